@@ -1,0 +1,8 @@
+using System;
+namespace BralaRel.Data
+{
+    public interface ICloneable<T>
+    {
+        T Clone();
+    }
+}
