@@ -766,7 +766,7 @@ namespace BralaRel
         {
             if (m_clsPayData.Cls_Res_Serial == null)
             {
-                if (ClsDefine.CheckBarcode(param_s_barcode) != ClsEnum.BRESULT_TYPE.INVALID_BARCODE)
+                if (ClsDefine.CheckBarcode(param_s_barcode) != ClsEnum.ENUM_BARCODE_TYPE.NONE)
                 {
                     m_clsPayData.TX_Type = ClsEnum.ENUM_TX_TYPE.BARCODE;
                     //화면에 보여질때는 바코드전체가 보여지나, 통신할때만 카드번호와 EXP값을 따로 나누어 보낸다.

@@ -96,9 +96,9 @@ namespace BralaRel
             // The serial object is reused and re-initialised for each action, so check, key
             // download and firmware update all go to the port and speed currently shown.
             if(m_clsSerial == null)
-                m_clsSerial = new ClsSerial(TYPE_SPEC.IC, strPortNo , strSpeed);
+                m_clsSerial = new ClsSerial(TYPE_SPEC.NFC, strPortNo , strSpeed);
             else
-                m_clsSerial.Init(TYPE_SPEC.IC, strPortNo, strSpeed);
+                m_clsSerial.Init(TYPE_SPEC.NFC, strPortNo, strSpeed);
             return true;
         }
 
@@ -268,7 +268,7 @@ namespace BralaRel
                     // Assumes every name is "COM" plus digits; a name in any other form makes
                     // Convert.ToInt32 throw and stops the scan partway.
                     int n_port = Convert.ToInt32(ports[i].Replace("COM", ""));
-                    ClsSerial cls_serial = new ClsSerial(TYPE_SPEC.IC, n_port.ToString(), tb_speed.Text);
+                    ClsSerial cls_serial = new ClsSerial(TYPE_SPEC.NFC, n_port.ToString(), tb_speed.Text);
                     // Each port gets its own ClsSerial and sends A0; the handler is attached only
                     // when the send succeeded, so the counter matches the replies that can arrive.
                     if (true == cls_serial.DongleTrans("A0", false))

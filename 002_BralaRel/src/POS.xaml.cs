@@ -695,13 +695,14 @@ namespace BralaRel
         }
 
         /// <summary>
-        /// Second leg of an A16 sale, started when the first reply has WORK_CODE 4100. USER_DATA
-        /// and OTC_NO are read before InitData, because InitData wipes them from the module.
+        /// Second leg of an A16 sale, started when the first reply has WORK_CODE 4100. USER_DATA,
+        /// OTC_NO and TRANS_NO are read before InitData, because InitData wipes them from the module.
         /// </summary>
         private void KakaoPayApproval()
         {
             m_clsPayData.USER_DATA = m_clsDLL.GetData("USER_DATA");
             m_clsPayData.OTC_NO = m_clsDLL.GetData("OTC_NO");
+            string sTransNo = m_clsDLL.GetData("TRANS_NO");
 
             m_clsDLL.InitData();
             m_clsDLL.SetData("PROC_CODE", "A16");
@@ -711,7 +712,7 @@ namespace BralaRel
             m_clsDLL.SetData("ORG_AMT", m_clsPayData.TOT_AMT);
             m_clsDLL.SetData("INS_MON", m_clsPayData.INS_MON);
             m_clsDLL.SetData("USER_DATA", m_clsPayData.USER_DATA);
-            m_clsDLL.SetData("TRANS_NO", m_clsDLL.GetData("TRANS_NO"));
+            m_clsDLL.SetData("TRANS_NO", sTransNo);
             if (ClsString.NvlToBool(ClsConfig.m_sMultiTerm_YN))
             {
                 m_clsDLL.SetData("TERM_ID", ClsConfig.m_sPOS_Self_Term_Id);

@@ -154,9 +154,9 @@ namespace BralaRel
             string strSubServer, strMainProtocol;
             Int32 tcpPort;
             ClsDefine.GetVANConn(ClsConfig.m_sServer_Conn, out strSubServer, out strMainProtocol, out tcpPort);
-            // Remembers whether the server string opened with a "TEST" sub-server so
+            // Remembers whether the setting points at the test server so
             // CheckSeverChange can detect a switch between test and live after saving.
-            m_bTestServer = strSubServer.ToUpper().IndexOf("TEST") >= 0;
+            m_bTestServer = ClsDefine.IsTestPay();
 
             extraDev.tb_ServerConn.Text = ClsConfig.m_sServer_Conn;
             if (NvlToBool(ClsConfig.m_sDevOpt_YN))
@@ -544,7 +544,7 @@ namespace BralaRel
             string strSubServer, strMainProtocol;
             Int32 tcpPort;
             ClsDefine.GetVANConn(ClsConfig.m_sServer_Conn, out strSubServer, out strMainProtocol, out tcpPort);
-            bool bTestServer = strSubServer.ToUpper().IndexOf("TEST") >= 0;
+            bool bTestServer = ClsDefine.IsTestPay();
 
             // A key download runs only when the server flips between test and non-test; other
             // edits to Server_Conn leave the keys alone.

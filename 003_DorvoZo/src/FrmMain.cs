@@ -153,7 +153,7 @@ namespace DorvoZo
             string strConnUrl;        string strConnAddr;        int nConnPort;
             ClsDefine.GetVANConn( ClsConfig.m_sServer_Conn, out strConnUrl, out strConnAddr, out nConnPort);
 
-            if( strConnUrl.ToUpper().IndexOf("TEST") >=0 )
+            if( ClsDefine.IsTestPay() )
             {
                 ClsLog.Log(Log_LevelsT.INFO, Log_RolesT.MAIN, string.Format( "테스트 접속 URL : [{0}]", ClsString.ToEDesc( ClsEnum.ENUM_PATCH_URL.Test)));
                 m_ClsHttp.HttpsPath =  ClsString.ToEDesc(ClsEnum.ENUM_PATCH_URL.Test);                        

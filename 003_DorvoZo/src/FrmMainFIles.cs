@@ -99,7 +99,7 @@ namespace DorvoZo
                     string sSetupBasePath = ClsConfig.ReadConfig(strName, "Setup_Path", "", strSetupPath);
                     
                     // Adds a trailing backslash so the file name can be appended directly.
-                    if (!sSetupBasePath.EndsWith("\\"))
+                    if (!sSetupBasePath.EndsWith("\\") && !sSetupBasePath.EndsWith(Path.DirectorySeparatorChar.ToString())) // "/" ends a setup path under Mono
                     {
                         sSetupBasePath += "\\";
                     }                    
@@ -247,7 +247,7 @@ namespace DorvoZo
 
                     // 복원 대상 파일명 설정 (확장자 Enc 대신 Key값으로 치환)
                     string strDestFile = fileOnlyName + "." + strEncryptKey;
-                    string tempDestFile = strTempPath + strDestFile;
+                    string tempDestFile = Path.Combine(strTempPath, strDestFile); // Path.Combine: inside the .temp folder also under Mono
 
                     if (ClsFile.MakeDecFile(strSrcFileName, tempDestFile)) // 파일 복호화 + Temp폴더로 생성
                     {

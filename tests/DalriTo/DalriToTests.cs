@@ -1,3 +1,5 @@
+extern alias dalri;
+
 using System;
 using System.Collections;
 using System.Diagnostics;
@@ -6,6 +8,7 @@ using System.Linq;
 using System.Reflection;
 using System.Threading;
 using AxspsnifferLib;
+using dalri::DalriTo;
 using Xunit;
 
 namespace DalriTo.Tests

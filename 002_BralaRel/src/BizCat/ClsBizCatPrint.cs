@@ -512,10 +512,10 @@ namespace BralaRel.BizCat
             System.Buffer.BlockCopy(param_c_data, 22, c_height, 0, 4);
 
             // int 비교를 위해 변환처리
-            int n_filesize = BitConverter.ToInt32(c_filesize);
-            int n_offset = BitConverter.ToInt32(c_offset);
-            int n_width = BitConverter.ToInt32(c_width);
-            int n_height = BitConverter.ToInt32(c_height);
+            int n_filesize = BitConverter.ToInt32(c_filesize, 0);
+            int n_offset = BitConverter.ToInt32(c_offset, 0);
+            int n_width = BitConverter.ToInt32(c_width, 0);
+            int n_height = BitConverter.ToInt32(c_height, 0);
 
             if (n_offset < BMP_FILE_HEADER_SIZE + BMP_PICTURE_HEADER_SIZE ||
                 n_offset - (BMP_FILE_HEADER_SIZE + BMP_PICTURE_HEADER_SIZE) > s_bs.Length ||

@@ -340,14 +340,14 @@ namespace BralaRel.BizPos
 
                     if (bool_CVM)
                     {
-                        if (m_clsBizMain.Biz_Send_Sign(m_clsPayData, is_PinAndSign: true) == false)
+                        if (m_clsBizMain.Biz_Send_Sign(m_clsPayData, true) == false)
                         {
                             return false;
                         }
                     }
                     else
                     {
-                        ClsMassge.SendCopyEncPin(App.g_clsBizSignPadData, m_clsPayData, is_PinAndSign: true);
+                        ClsMassge.SendCopyEncPin(App.g_clsBizSignPadData, m_clsPayData, true);
 
                         if (m_clsPayData.ResCd != "00")
                         {
@@ -367,7 +367,7 @@ namespace BralaRel.BizPos
                         }
                         else
                         {
-                            if (m_clsBizMain.Biz_Send_Sign(m_clsPayData, is_PinAndSign: true, true) == false)
+                            if (m_clsBizMain.Biz_Send_Sign(m_clsPayData, true, true) == false)
                             {
                                 return false;
                             }
@@ -377,7 +377,7 @@ namespace BralaRel.BizPos
                 }
                 else
                 {
-                    if (m_clsBizMain.Biz_Send_Sign(m_clsPayData, is_PinAndSign: true, true) == false)
+                    if (m_clsBizMain.Biz_Send_Sign(m_clsPayData, true, true) == false)
                     {
                         return false;
                     }
@@ -385,7 +385,7 @@ namespace BralaRel.BizPos
             }
             else
             {
-                if (m_clsBizMain.Biz_Send_Sign(m_clsPayData, is_PinAndSign: true, true) == false)
+                if (m_clsBizMain.Biz_Send_Sign(m_clsPayData, true, true) == false)
                 {
                     return false;
                 }

@@ -303,5 +303,25 @@ namespace BralaRel.Common
             return true;
         }
 
+        /// <summary>
+        /// EMV tags kept from the reader's reply, named as the code reads them (Define.TAG_xxxx); the
+        /// value is the tag in hex, as SetTLVData searches for it. Nested here so that "Define" in
+        /// this class does not hide the namespace BralaRel.Define from the rest of BralaRel.Common.
+        /// </summary>
+        private static class Define
+        {
+            public const string TAG_9F15 = "9F15";
+            public const string TAG_9F39 = "9F39";
+            public const string TAG_5F34 = "5F34";
+            public const string TAG_9F27 = "9F27";
+            public const string TAG_9F03 = "9F03";
+            public const string TAG_9F34 = "9F34";
+            public const string TAG_9F35 = "9F35";
+            public const string TAG_9F1E = "9F1E";
+            public const string TAG_9F53 = "9F53";
+            public const string TAG_84 = "84";
+            public const string TAG_9F09 = "9F09";
+            public const string TAG_9F41 = "9F41";
+        }
     }
 }

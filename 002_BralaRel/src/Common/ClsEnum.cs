@@ -87,4 +87,10 @@ namespace BralaRel.Common
         [Description("HTTP")]
         HTTP = 24,
     }
+
+    /// <summary> Window messages posted to another process's windows (ClsFunc.PostProcessEndMsg). </summary>
+    public enum ENUM_MESSAGE
+    {
+        WM_CLOSE = 0x0010,
+    }
 }

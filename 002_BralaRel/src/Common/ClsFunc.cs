@@ -1179,7 +1179,7 @@ namespace BralaRel.Common
         {
             try
             {
-                string[] arrPath = strPath.Split("\\");
+                string[] arrPath = strPath.Split('\\');
                 for (int i = arrPath.Length - 1; i > 0; i--)
                 {
                     if (!string.IsNullOrEmpty(arrPath[i]))
@@ -1259,7 +1259,7 @@ namespace BralaRel.Common
                 {
                     using (var fs = new FileStream(param_s_FilaPath, FileMode.Create))
                     {
-                        fs.Write(new byte[0]);
+                        fs.Write(new byte[0], 0, 0);
                         fs.Close();
                     }
                     File.Delete(param_s_FilaPath);

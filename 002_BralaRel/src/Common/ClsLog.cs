@@ -126,8 +126,8 @@ namespace BralaRel.Common
 
                 GetVANConn(ClsConfig.m_sServer_Conn, out s_log_Server, out s_log_Ipaddr, out n_log_Port);
 
-                // When the configured server name contains "TEST" in any case, nothing is sent.
-                if (s_log_Server.ToUpper().IndexOf("TEST") >= 0)
+                // When the setting points at the test server, nothing is sent.
+                if (IsTestPay())
                 {
                     return false;
                 }
@@ -374,7 +374,7 @@ namespace BralaRel.Common
                     clsGrayLogJson._method_line = param_s_line.ToString();
                     clsGrayLogJson._mac_addr = ClsConfig.m_strMACAddr;
                     clsGrayLogJson._dir_path = ClsConfig.m_sAppStartupPath.Replace("\\", "\\\\");
-                    clsGrayLogJson._conn_id = App.g_clsPosConnData.GetMainConnID();
+                    clsGrayLogJson._conn_id = GetMainConnID();
 
                     clsGrayLogJson._shop_name = ClsConfig.m_sShop_Name;
                     clsGrayLogJson._pos_cd = ClsConfig.m_sPos_Cd;
@@ -396,6 +396,16 @@ namespace BralaRel.Common
             }
         }
 
+
+        /// <summary>
+        /// App (WPF) is reached only from here, so Log itself compiles and runs where WPF does
+        /// not load (Mono); only TOAST entries need it.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        static string GetMainConnID()
+        {
+            return App.g_clsPosConnData.GetMainConnID();
+        }
 
         /// <summary>
         /// Writes one line and flushes straight away, so a crash loses at most the line being

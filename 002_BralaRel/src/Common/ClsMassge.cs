@@ -24,7 +24,7 @@ namespace BralaRel.Common
             // cdData is the byte length of the text plus one for the terminating null.
             ClsWin32Api.ST_COPYDATA stMsg = new ClsWin32Api.ST_COPYDATA()
             {
-                dwData = (IntPtr)ClsEnum.WM_COPY_DATA.WM_COPYDATA_PROC,
+                dwData = (IntPtr)ClsEnum.WM_COPY_DATA.WM_COPYDATA_POPUP_PROC_S,
                 cdData = ClsString.ToByte(param_s_msg).Length + 1,
                 lpData = param_s_msg
             };
@@ -57,7 +57,7 @@ namespace BralaRel.Common
 
             ClsWin32Api.ST_COPYDATA stMsg = new ClsWin32Api.ST_COPYDATA()
             {
-                dwData = (IntPtr)ClsEnum.WM_COPY_DATA.WM_COPYDATA_CPROCC,
+                dwData = (IntPtr)ClsEnum.WM_COPY_DATA.WM_COPYDATA_POPUP_CAT_S,
                 cdData = ClsString.ToByte(szMsg).Length + 1,
                 lpData = szMsg
             };
@@ -71,7 +71,7 @@ namespace BralaRel.Common
 
             ClsWin32Api.ST_COPYDATA stMsg = new ClsWin32Api.ST_COPYDATA()
             {
-                dwData = (IntPtr)ClsEnum.WM_COPY_DATA.WM_COPYDATA_END,
+                dwData = (IntPtr)ClsEnum.WM_COPY_DATA.WM_COPYDATA_POPUP_PROC_E,
             };
 
 
@@ -105,7 +105,7 @@ namespace BralaRel.Common
             s_send_data += ((char)0x1c).ToString();
             s_send_data += param_s_msg;
 
-            stMsg.dwData = (IntPtr)ClsEnum.WM_COPY_DATA.WM_COPYDATA_POPUP_YESNO;
+            stMsg.dwData = (IntPtr)ClsEnum.WM_COPY_DATA.WM_COPYDATA_POPUP_YN;
             stMsg.cdData = ClsString.ToByte(s_send_data).Length + 1;
             stMsg.lpData = s_send_data;
 

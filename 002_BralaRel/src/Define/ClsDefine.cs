@@ -1,8 +1,10 @@
 using System;
+#if !DORVOZO // DorvoZo links this file for GetVANConn; its ClsConfig is DorvoZo's
 using BralaRel.Data;
 
 using System.Windows;
 using System.Windows.Controls;
+#endif
 
 using BralaRel.Common;
 
@@ -368,11 +370,13 @@ namespace BralaRel.Define
                 return false;
             }
 
+#if !DORVOZO
             // 서명 사용이고 자체 서명이 아닌 경우 사인패드 포트만 핀패드로 사용
             if (ClsString.NvlToBool(ClsConfig.m_sSign_YN) == true && ClsString.NvlToBool(ClsConfig.m_sSign_SelfYN) == false && param_n_port == App.g_clsSerial_BizPAD.PortNum)
             {
                 return true;
             }
+#endif
 
             return false;
         }

@@ -493,6 +493,14 @@ namespace BralaRel.Define
             CANUSE, //사용 취소
             [Description("3420")]
             CANSALE, //적립&사용 취소
+
+            // Kinds that the code handles but that carry no wire code of their own here, so no
+            // POS code maps to them.
+            SCH_CANCEL,
+            NEXTCANCEL,
+            INQCANCEL,
+            REQ_OT,
+            REQ_OT_BILL,
         }
         /// <summary>
         /// Bit flags for simulated key events. The values are powers of two so they can be
@@ -705,6 +713,57 @@ namespace BralaRel.Define
             WM_POS_FB_DELETE,
             [Description("카드폴백 대기")]
             WM_POS_FB_INSERT,
+            [Description("키 입력")]
+            WM_POS_KEY_DOWN,
+            [Description("키 입력(Enter)")]
+            WM_POS_KEY_UP,
+        }
+        /// <summary>
+        /// Messages a popup posts to itself from its key handler: OK and cancel.
+        /// </summary>
+        public enum ENUM_WINDOW_MESSAGE
+        {
+            MESSAGE_WIN_OK = WM_APP + 3000,
+            MESSAGE_WIN_CANCEL,
+        }
+        /// <summary>
+        /// TARGET values of a REST request that are not payments; compared by name.
+        /// </summary>
+        public enum ENUM_RESTAPI_TARGET
+        {
+            END,    // 프로그램 종료
+            ENV,    // 환경설정
+        }
+        /// <summary>
+        /// TARGET of a payment request: CAT goes to the card terminal, anything else to the POS
+        /// service. Compared by name.
+        /// </summary>
+        public enum ENUM_TARGET_CD
+        {
+            CAT,
+        }
+        /// <summary>
+        /// PROC_CODE of an ENV request, compared by name.
+        /// </summary>
+        public enum ENUM_ENV_PROC_CD
+        {
+            SET,    // 설정
+            GET,    // 조회
+        }
+        /// <summary>
+        /// Index into ClsPayConnData's saved-reply arrays: [0] CONN_ID, [1] length, [2] file.
+        /// </summary>
+        public enum ENUM_SPEC_COUNTERPARTYID
+        {
+            CONNID = 0,
+        }
+        /// <summary>
+        /// Caller and saved-reply kinds of a connection, compared by name (BTS: sign pad reply).
+        /// </summary>
+        public enum ENUM_CONNID_TYPE
+        {
+            POS,
+            BTS,
         }
         /// <summary>
         /// Private window messages, each offset from WM_APP. 1000s are menu commands, e.g.

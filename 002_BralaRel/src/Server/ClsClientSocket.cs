@@ -545,7 +545,7 @@ namespace BralaRel.Server
                     sendcancel = true;
                     ClsLog.Log(Log_LevelsT.INFO, Log_RolesT.POS_MAIN, string.Format("포스 직전취소 요청 CONNID=[{0}]", m_clsRecvJson.CONN_ID));
                     ClsBizVAN bizVAN = new ClsBizVAN(m_clsRecvJson, m_clsSendJson);
-                    bizVAN.SendNetcVAN(p_cls_conn_data, m_clsRecvJson.CONN_ID);
+                    bizVAN.SendNetcVAN(p_cls_conn_data, m_clsRecvJson.CONN_ID, true);
                 }
                 else
                 {

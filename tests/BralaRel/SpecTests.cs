@@ -1,0 +1,113 @@
+using System.Linq;
+using BralaRel.Define;
+using BralaRel.Spec;
+using Xunit;
+
+namespace BralaRel.Tests
+{
+    /// <summary>
+    /// Packets made by the three specs pass their receivers' frame checks (ClsVAN, ClsSerial,
+    /// ClsSerialTcpCat) and parse back; result messages; barcode kinds.
+    /// </summary>
+    public class SpecTests
+    {
+        [Fact]
+        public void VanPacketIsFramedAndParsesBack()
+        {
+            ClsVANSpec spec = new ClsVANSpec();
+            spec.NewSpec("MDL");
+            spec.SetSendData("biz_code", "0001");
+            spec.SetSendData("msg_code", "KP00");
+            spec.SetSendData("term_id", "1002003001");
+
+            int n = spec.MakeSpec(out byte[] pkt);
+
+            // ClsVAN: total = 15 + the 4-digit length at byte 11 + 2, ETX before the LRC.
+            Assert.Equal(n, 17 + int.Parse(System.Text.Encoding.ASCII.GetString(pkt, 11, 4)));
+            Assert.Equal(0x02, pkt[0]);
+            Assert.Equal(0x03, pkt[n - 2]);
+            Assert.Equal(spec.CalcLrc(pkt, n), pkt[n - 1]);
+
+            ClsVANSpec recv = new ClsVANSpec();
+            recv.NewSpec("MDL");
+            Assert.True(recv.ParseSpec(pkt));
+            Assert.Equal("MDL", recv.GetRecvData("strSpecCode"));
+            Assert.Equal("KP00", recv.GetRecvData("msg_code"));
+            Assert.Equal("1002003001", recv.GetRecvData("term_id"));
+        }
+
+        [Fact]
+        public void DonglePacketIsFramedAndParsesBack()
+        {
+            ClsDongleSpec pad = new ClsDongleSpec(TYPE_SPEC.PAD);
+            pad.SetSendData("strVAN", "19");
+            Assert.Equal(-1, pad.MakeSpec("ZZ", out _));
+
+            int n = pad.MakeSpec("A0", out byte[] pkt);
+
+            // ClsSerial: STX, big-endian length, command byte 0xA0, "19", ETX, LRC (len + 4 bytes).
+            Assert.Equal(new byte[] { 0x02, 0x00, 0x04, 0xA0, (byte)'1', (byte)'9', 0x03 }, pkt.Take(7));
+            int len = (pkt[1] << 8) | pkt[2];
+            Assert.Equal(len + 4, n);
+            Assert.Equal(pad.CalcLrc(pkt, len + 4), pkt[len + 3]);
+
+            // The pad's A0 reply carries no fields: a well-formed frame is success.
+            Assert.True(pad.ParseSpec(pkt));
+            Assert.Equal(ClsPosCode.POS_CMD_A0.CODE, pad.GetRecvData(ClsPosCode.strSpecCode));
+            Assert.Equal(ClsPosCode.strResCdSuccess, pad.GetRecvData(ClsPosCode.strResCd));
+
+            // A reader reply carries its own result code and module info.
+            ClsDongleSpec reader = new ClsDongleSpec(TYPE_SPEC.IC);
+            byte[] reply = System.Text.Encoding.ASCII.GetBytes("\u0002\0\0x41MOD0000001230101V100##KYT-7300KC\u001C\u0003");
+            reply[3] = 0xA0;
+            Assert.True(reader.ParseSpec(reply));
+            Assert.Equal("41", reader.GetRecvData("strResCd"));
+            Assert.Equal("##KYT-7300KC", reader.GetRecvData("strSwName"));
+            reader.SaveDongleInfo(false, false);
+            Assert.Equal("##KYT-7300KCV100", reader.GetDongleInfo("strSwVer"));
+        }
+
+        [Fact]
+        public void CatPacketIsFramedAndParsesBack()
+        {
+            ClsCatSpec spec = new ClsCatSpec("COM");
+            spec.SetSendData("work_type", "0100");
+            spec.SetSendData("proc_type", "T01000");
+            spec.SetSendData("term_id", "1002003001");
+
+            int n = spec.MakeSpec(out byte[] pkt);
+
+            // ClsSerialTcpCat: big-endian length n - 4, ETX at len + 2, LRC at len + 3.
+            int len = (pkt[1] << 8) | pkt[2];
+            Assert.Equal(len + 4, n);
+            Assert.Equal(0x03, pkt[len + 2]);
+            Assert.Equal(spec.CalcLrc(pkt, len + 4), pkt[len + 3]);
+
+            ClsCatSpec recv = new ClsCatSpec("COM");
+            Assert.True(recv.ParseSpec(pkt));
+            Assert.Equal("COM", recv.GetRecvData("strSpecCode"));
+            Assert.Equal("T01000", recv.GetRecvData("proc_type"));
+            Assert.Equal("1002003001", recv.GetRecvData("term_id"));
+        }
+
+        [Fact]
+        public void ResultMessageComesFromTheTableOfItsOrigin()
+        {
+            Assert.Equal("사용자가 거래를 취소하였습니다.", ClsCode.GetResMsg(ClsCode.RES_CODE_R203.CODE, ClsEnum.ENUM_RES_CODE.VCAT));
+            Assert.Equal("리더기 응답 시간 초과", ClsCode.GetResMsg("91", ClsEnum.ENUM_RES_CODE.DONGLE));
+            Assert.Contains("XX91", ClsCode.GetResMsg("XX91", ClsEnum.ENUM_RES_CODE.VCAT));
+            Assert.Equal("", ClsCode.GetResMsg("XX91", ClsEnum.ENUM_RES_CODE.VCAT, false));
+        }
+
+        [Theory]
+        [InlineData("1712345678901234567890\r\n", ClsEnum.ENUM_BARCODE_TYPE.SSGPAY)]
+        [InlineData("281006123456789012345678", ClsEnum.ENUM_BARCODE_TYPE.KAKAOPAY)]
+        [InlineData("281106123456789012345678", ClsEnum.ENUM_BARCODE_TYPE.ALIPAY)]
+        [InlineData("123456789012345678901", ClsEnum.ENUM_BARCODE_TYPE.CARD_APP)]
+        [InlineData("12345678901234567890A", ClsEnum.ENUM_BARCODE_TYPE.NONE)]
+        public void BarcodeKindFollowsPrefixAndLength(string barcode, ClsEnum.ENUM_BARCODE_TYPE kind)
+        {
+            Assert.Equal(kind, ClsDefine.CheckBarcode(barcode));
+        }
+    }
+}
