@@ -104,6 +104,19 @@ namespace Tests.DorvoZo
         }
 
         [Fact]
+        public void ServerConnTest_TakesTheTestCdn()
+        {
+            Prepare("online");
+            string sIni = App("Config\\BralaRel.ini");
+            File.WriteAllText(sIni, File.ReadAllText(sIni).Replace("Server_Conn=", "Server_Conn=TEST"));
+            Run("mono", $"{App("DorvoZo.exe")} \"0.0.0.0 H\"", m_sRun);
+
+            string sLog = Directory.GetFiles(m_sRun).Single(f => Path.GetFileName(f).StartsWith("C:\\BralaRel\\Log\\DorvoZo_"));
+            Assert.Contains("cdn.update-server.example/BralaRel_TEST/0.0.0.0/", File.ReadAllText(sLog));
+            Assert.Equal("a old\n", File.ReadAllText(App("a.txt")));
+        }
+
+        [Fact]
         public void CheckAttrList_MatchesBusiNo_TermNo_PosCd_TermIdEnding_OrEmptyTermId()
         {
             ClsConfig.m_sBusi_No = "1234567890"; ClsConfig.m_sTerm_Id = "1000000123"; ClsConfig.m_sPos_Cd = "ab12";
