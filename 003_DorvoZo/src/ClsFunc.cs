@@ -10,8 +10,8 @@ using System.Text;
 namespace DorvoZo
 {
     /// <summary>
-    /// 001's ClsFunc (the members the patch program calls), 002's PostProcessEndMsg, and the
-    /// backup/temp folder helpers of the update.
+    /// 001's ClsFunc (the members the patch program calls), 002's PostProcessEndMsg, the
+    /// backup/temp folder helpers of the update and RallaRel's event log export (linked there).
     /// </summary>
     public static class ClsFunc
     {
@@ -31,6 +31,16 @@ namespace DorvoZo
                     Process procCommand = new Process();
                     procCommand.StartInfo.FileName = strProcFullPath;
                     procCommand.StartInfo.Arguments = strArgs;
+
+                    // Mono reads '\' in a program path as '/', so a "\\"-joined Windows path (one
+                    // file name on Linux) is handed to the runtime as its argument instead.
+                    if (Type.GetType("Mono.Runtime") != null && strProcFullPath.Contains("\\"))
+                    {
+                        procCommand.StartInfo.FileName = "mono";
+                        procCommand.StartInfo.Arguments = string.Format("\"{0}\" {1}", strProcFullPath, strArgs);
+                        procCommand.StartInfo.UseShellExecute = false;
+                    }
+
                     procCommand.Start();
                     ClsLog.Log(Log_LevelsT.INFO, Log_RolesT.FUNC, "[" + strProcFullPath + "][" + strArgs + "] => 프로세스를 실행합니다.");
 
@@ -576,6 +586,37 @@ namespace DorvoZo
             catch (Exception ex)
             {
                 ClsLog.Log(Log_LevelsT.ERROR, Log_RolesT.FUNC, ex.ToString());
+            }
+        }
+
+        /// <summary>
+        /// 이벤트 로그 생성: writes the error and warning entries of the last 31 days from the
+        /// Windows Application and System logs to EventLog_&lt;name&gt;.log in the log folder, so the
+        /// fault report zips them with the other logs.
+        /// </summary>
+        public static void CreateEventLog()
+        {
+            foreach (string sLogName in new string[] { "Application", "System" })
+            {
+                try
+                {
+                    using (EventLog oEventLog = new EventLog(sLogName))
+                    using (StreamWriter sw = new StreamWriter(string.Format("{0}\\EventLog_{1}.log", ClsConfig.m_sDirLogPath, sLogName), false, Encoding.UTF8))
+                    {
+                        foreach (EventLogEntry oEntry in oEventLog.Entries)
+                        {
+                            if (oEntry.TimeWritten < DateTime.Now.AddDays(-ClsLog.m_nSaveLogDay) || (oEntry.EntryType != EventLogEntryType.Error && oEntry.EntryType != EventLogEntryType.Warning))
+                                continue;
+
+                            sw.WriteLine(string.Format("{0:yyyy-MM-dd HH:mm:ss}|{1}|{2}|{3}", oEntry.TimeWritten, oEntry.EntryType, oEntry.Source, oEntry.Message.Replace("\r\n", " ")));
+                        }
+                    }
+                    ClsLog.Log(Log_LevelsT.INFO, Log_RolesT.FUNC, string.Format("이벤트로그 생성 [{0}]", sLogName));
+                }
+                catch (Exception ex)
+                {
+                    ClsLog.Log(Log_LevelsT.ERROR, Log_RolesT.FUNC, ex.ToString());
+                }
             }
         }
     }
