@@ -3,6 +3,7 @@ using System.Runtime.InteropServices;
 using System.Windows;
 using System.Windows.Interop;
 using BralaRel.Common;
+using BralaRel.Data;
 using BralaRel.Define;
 using static BralaRel.Define.ClsEnum;
 
@@ -33,6 +34,8 @@ namespace BralaRel
             {
                 m_TrayIcon.ContextMenuStrip.Items.Add(e_menu.ToEDesc(), null, (s, e) => ClsWin32Api.PostMessage(App.m_Main_Handle, (int)e_menu, 0, 0));
             }
+            // 단독결제 메뉴는 단독결제 사용(POS_SelfYN) 설정일 때만 표시
+            m_TrayIcon.ContextMenuStrip.Opening += (s, e) => m_TrayIcon.ContextMenuStrip.Items[1].Visible = ClsString.NvlToBool(ClsConfig.m_sPOS_SelfYN);
             m_TrayIcon.Visible = true;
         }
 

@@ -9,7 +9,7 @@ namespace BralaRel
     /// <summary>
     /// MultiTID_Select.xaml에 대한 상호 작용 논리
     /// Picks one of the terminal ids registered successfully (RES_CD 0000) in the shop XML; TID and
-    /// SHOP_NAME stay empty when the window is closed without a choice.
+    /// SHOP_NAME keep the configured terminal when the window is closed without a choice.
     /// </summary>
     public partial class MultiTID_Select : Window
     {
@@ -33,6 +33,10 @@ namespace BralaRel
                 }
             }
             REG_SHOP_CNT = LB_TID.Items.Count;
+
+            IsRegisterdStore(ClsConfig.m_sPOS_Self_Term_Id, out string s_termid, out string s_shopname);
+            TID = s_termid;
+            SHOP_NAME = s_shopname;
         }
 
         /// <summary>
