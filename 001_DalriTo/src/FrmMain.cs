@@ -18,6 +18,17 @@ namespace DalriTo
             this.Text = "DalriTo";
             this.ShowInTaskbar = false;
             this.FormClosing += new FormClosingEventHandler(this.FrmMain_FormClosing);
+
+            // 실행 중에 만료일자가 지나면 종료 (1시간마다 확인)
+            Timer tmrExpire = new Timer() { Interval = 3600 * 1000, Enabled = true };
+            tmrExpire.Tick += (s, e) =>
+            {
+                if (Program.IsExpired())
+                {
+                    ClsLog.Log(Log_LevelsT.INFO, Log_RolesT.MAIN, true, "Sniffer Date [{0}] has passed : exit", ClsConfig.m_sSnifferDate);
+                    Close();
+                }
+            };
         }
 
         /// <summary>

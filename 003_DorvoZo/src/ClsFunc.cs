@@ -517,13 +517,6 @@ namespace DorvoZo
             }
         }
 
-        /// <summary>
-        /// 동일 프로세스 존재여부 체크
-        /// false => 프로그램 이미 실행중
-        /// </summary>
-        /// <param name="param_s_mutex"></param>
-        /// <returns></returns>
-
         /// <summary> 업데이트 대상 파일을 백업 폴더에 복사한다. </summary>
         public static void BackupFile(string strBasePath, string strRootPath, string strFileName)
         {

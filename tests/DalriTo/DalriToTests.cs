@@ -56,7 +56,7 @@ namespace DalriTo.Tests
             // a pty pair stands for the device: the sniffer relays to dev, the test plays the device on ctl
             using (Process device = Process.Start(new ProcessStartInfo("socat", $"PTY,link={dev},raw,echo=0 PTY,link={ctl},raw,echo=0") { UseShellExecute = false }))
             {
-                while (!File.Exists(dev) || !File.Exists(ctl)) Thread.Sleep(50);
+                for (int i = 0; i < 100 && !(File.Exists(dev) && File.Exists(ctl)); i++) Thread.Sleep(50);
                 Environment.SetEnvironmentVariable("SPSNIFFER_COM3", app + "," + dev);
                 LoadIni($"[COMMON]\r\nSnifferDate={DateTime.Today.AddDays(2):yyyyMMdd}\r\n[READER_INFO]\r\nReader_Port=3\r\n");
 

@@ -58,6 +58,9 @@ namespace Tests.DorvoZo
             return File.Exists(App("started.log")) ? File.ReadAllText(App("started.log")) : "";
         }
 
+        /// <summary> DorvoZo's log: the file "C:\BralaRel\Log\DorvoZo_yyyyMMdd.log" of the run folder (EUC-KR). </summary>
+        string Log() => File.ReadAllText(Directory.GetFiles(m_sRun).Single(f => Path.GetFileName(f).StartsWith("C:\\BralaRel\\Log\\DorvoZo_")), System.Text.Encoding.GetEncoding(51949));
+
         [Fact]
         public void OnlineUpdate_ReplacesTheChangedFiles_KeepsTheUnchanged_ThenStartsRallaRel1000()
         {
@@ -88,6 +91,8 @@ namespace Tests.DorvoZo
 
             Assert.Equal("a old\n", File.ReadAllText(App("a.txt")));
             Assert.Equal("b old\n", File.ReadAllText(App("b.txt")));
+            Assert.Contains("MD5 불일치", Log());
+            Assert.Contains("원복", Log());
         }
 
         [Fact]
@@ -111,8 +116,7 @@ namespace Tests.DorvoZo
             File.WriteAllText(sIni, File.ReadAllText(sIni).Replace("Server_Conn=", "Server_Conn=TEST"));
             Run("mono", $"{App("DorvoZo.exe")} \"0.0.0.0 H\"", m_sRun);
 
-            string sLog = Directory.GetFiles(m_sRun).Single(f => Path.GetFileName(f).StartsWith("C:\\BralaRel\\Log\\DorvoZo_"));
-            Assert.Contains("cdn.update-server.example/BralaRel_TEST/0.0.0.0/", File.ReadAllText(sLog));
+            Assert.Contains("cdn.update-server.example/BralaRel_TEST/0.0.0.0/", Log());
             Assert.Equal("a old\n", File.ReadAllText(App("a.txt")));
         }
 
