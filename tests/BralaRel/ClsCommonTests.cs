@@ -23,7 +23,7 @@ namespace Tests.BralaRel
             Assert.Equal("A가", ClsString.SubStringB("A가나", 0, 4, false));
             Assert.Equal("나", ClsString.SubStringB("A가나", 2, 4, false));   // start inside "가" skips it
             Assert.Equal("", ClsString.SubStringB("AB", 5, 2));
-            Assert.Equal("12", ClsString.SubStringB(" 12 ", 0, 4));            // default trims
+            Assert.Equal(" 12", ClsString.SubStringB(" 12 ", 0, 4));           // default trims the end
             Assert.Equal(" 12 ", " 12 ".SubStringB(0, 4, false));
         }
 

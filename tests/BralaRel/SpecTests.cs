@@ -109,5 +109,14 @@ namespace BralaRel.Tests
         {
             Assert.Equal(kind, ClsDefine.CheckBarcode(barcode));
         }
+
+        [Theory]
+        [InlineData("0100", true)]     // approval: PIN / signature step
+        [InlineData("0420", true)]     // cancel
+        [InlineData("4100", false)]    // search
+        public void PinAndSignStepFollowsThePosWorkCode(string work_code, bool pin_and_sign)
+        {
+            Assert.Equal(pin_and_sign, ClsDefine.CheckPinAndSign(Common.ClsString.GetValueFromDescription(work_code, ClsEnum.ENUM_WORK_CD.NONE)));
+        }
     }
 }

@@ -158,7 +158,7 @@ namespace BralaRel.Common
         /// <summary>
         /// Substring by EUC-KR byte position and byte length. A two-byte character is never cut:
         /// one that straddles the end is left out (the result is shorter), one that straddles the
-        /// start is skipped. A start past the end gives "". param_b_trim trims the result.
+        /// start is skipped. A start past the end gives "". param_b_trim trims the end of the result (leading spaces align text).
         /// </summary>
         public static string SubStringB(this string param_s_val, int param_n_start, int param_n_len, bool param_b_trim = true)
         {
@@ -177,7 +177,7 @@ namespace BralaRel.Common
             if (nEnd <= nStart) return "";
 
             string sVal = m_encEucKr.GetString(arr, nStart, nEnd - nStart);
-            return param_b_trim ? sVal.Trim() : sVal;
+            return param_b_trim ? sVal.TrimEnd() : sVal;
         }
         #endregion
 

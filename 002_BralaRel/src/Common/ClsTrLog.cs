@@ -22,7 +22,7 @@ namespace BralaRel.Common
                 lock (m_objLock)
                 {
                     File.AppendAllText(sPath + @"\TRLOG_" + dt.ToString("yyyyMMdd") + ".log",
-                        string.Format("{0}|{1}\r\n", dt.ToString("HH:mm:ss.fff"), param_s_log), ClsString.m_encEucKr);
+                        string.IsNullOrEmpty(param_s_log) ? "\r\n" : string.Format("{0}|{1}\r\n", dt.ToString("HH:mm:ss.fff"), param_s_log), ClsString.m_encEucKr);
                 }
             }
             catch { }

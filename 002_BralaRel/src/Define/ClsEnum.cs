@@ -494,13 +494,15 @@ namespace BralaRel.Define
             [Description("3420")]
             CANSALE, //적립&사용 취소
 
-            // Kinds that the code handles but that carry no wire code of their own here, so no
-            // POS code maps to them.
+            // Kinds that the code handles but whose wire codes appear nowhere here.
             SCH_CANCEL,
             NEXTCANCEL,
             INQCANCEL,
-            REQ_OT,
             REQ_OT_BILL,
+
+            // 신용 승인 요청: the approval's own code (ClsBizCard treats APPROVE as a PIN/sign case)
+            [Description("0100")]
+            REQ_OT = APPROVE,
         }
         /// <summary>
         /// Bit flags for simulated key events. The values are powers of two so they can be
