@@ -167,7 +167,10 @@ namespace Tests.BralaRel
         {
             Assert.True(ClsCrypto.MakePinCrypt("4000001234567899", "1234", out string sBlock));
             Assert.Equal("041234FEDCBA9876", sBlock);
-            Assert.False(ClsCrypto.MakePinCrypt("4000001234567899", "12", out sBlock));
+            // the PG token's 2-digit card password
+            Assert.True(ClsCrypto.MakePinCrypt("4000001234567899", "12", out sBlock));
+            Assert.Equal("0212FFFEDCBA9876", sBlock);
+            Assert.False(ClsCrypto.MakePinCrypt("4000001234567899", "", out sBlock));
         }
     }
 }

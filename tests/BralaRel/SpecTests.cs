@@ -1,4 +1,5 @@
 using System.Linq;
+using BralaRel.Data;
 using BralaRel.Define;
 using BralaRel.Spec;
 using Xunit;
@@ -80,6 +81,7 @@ namespace BralaRel.Tests
             // ClsSerialTcpCat: big-endian length n - 4, ETX at len + 2, LRC at len + 3.
             int len = (pkt[1] << 8) | pkt[2];
             Assert.Equal(len + 4, n);
+            Assert.Equal(0x01, pkt[3]); // data request; control frames carry 06/15/1B/04 here
             Assert.Equal(0x03, pkt[len + 2]);
             Assert.Equal(spec.CalcLrc(pkt, len + 4), pkt[len + 3]);
 
@@ -97,6 +99,16 @@ namespace BralaRel.Tests
             Assert.Equal("리더기 응답 시간 초과", ClsCode.GetResMsg("91", ClsEnum.ENUM_RES_CODE.DONGLE));
             Assert.Contains("XX91", ClsCode.GetResMsg("XX91", ClsEnum.ENUM_RES_CODE.VCAT));
             Assert.Equal("", ClsCode.GetResMsg("XX91", ClsEnum.ENUM_RES_CODE.VCAT, false));
+            Assert.NotEmpty(ClsCode.GetResMsg("XXXX", ClsEnum.ENUM_RES_CODE.CAT, false));
+            Assert.DoesNotContain("93", ClsCode.GetResMsg("93", ClsEnum.ENUM_RES_CODE.DONGLE));
+            string sLang = ClsConfig.m_sPOS_LANG;
+            try
+            {
+                ClsConfig.m_sPOS_LANG = "en-US"; // ClsBizCatEvent prefers the CAT table's text
+                Assert.Equal("The terminal response timed out.", ClsCode.GetResMsg("XX96", ClsEnum.ENUM_RES_CODE.CAT, false));
+                Assert.Equal("리더기 응답 시간 초과", ClsCode.GetResMsg("91", ClsEnum.ENUM_RES_CODE.DONGLE));
+            }
+            finally { ClsConfig.m_sPOS_LANG = sLang; }
         }
 
         [Theory]

@@ -109,13 +109,14 @@ namespace BralaRel.Common
         #region PIN
         /// <summary>
         /// ISO 9564 format 0 PIN block as 16 hex characters: "0", PIN length, PIN, 'F' fill, XOR
-        /// "0000" + the 12 rightmost card digits before the check digit. The PIN must be 4 to 12 digits.
+        /// "0000" + the 12 rightmost card digits before the check digit. The PIN is 1 to 12 digits, as long as
+        /// the caller asked for (the PG token's card password has 2).
         /// </summary>
         public static bool MakePinCrypt(string param_s_cardno, string param_s_pin, out string out_s_encpin)
         {
             out_s_encpin = "";
             param_s_pin = ClsString.Nvl(param_s_pin);
-            if (param_s_pin.Length < 4 || param_s_pin.Length > 12 || !ClsString.CheckNumber(param_s_pin)) return false;
+            if (param_s_pin.Length < 1 || param_s_pin.Length > 12 || !ClsString.CheckNumber(param_s_pin)) return false;
 
             string sDigits = "";
             foreach (char c in ClsString.Nvl(param_s_cardno))

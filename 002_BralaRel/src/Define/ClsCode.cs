@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 
+using BralaRel.Data;
 using BralaRel.Spec;
 
 namespace BralaRel.Define
@@ -76,6 +77,7 @@ namespace BralaRel.Define
                     { "41", "리더기 수신전문 형식 오류" },
                     { "42", "리더기 수신전문 파싱 오류" },
                     { "91", "리더기 응답 시간 초과" },
+                    { "93", "바코드 리더기 포트를 열 수 없습니다." },
                     { "97", "서명패드 입력 시간 초과" },
                     { "99", "리더기 처리 중 오류가 발생하였습니다." },
                 }
@@ -91,8 +93,27 @@ namespace BralaRel.Define
                     { "XX96", "단말기 응답 시간이 초과되었습니다." },
                     { "XX98", "SERIAL/TCP 송신 처리 오류" },
                     { "XX99", "거래시도중 오류가 발생하였습니다." },
+                    { "XXXX", "수신 전문 내 명령어 코드 오류입니다." },
                 }
             },
+        };
+
+        /// <summary>
+        /// The CAT codes' texts under POS_LANG en-US, where ClsBizCatEvent prefers them to the
+        /// terminal's lines.
+        /// </summary>
+        private static readonly Dictionary<string, string> m_dic_cat_msg_en = new Dictionary<string, string>()
+        {
+            { "0000", "Processed successfully." },
+            { "XX50", "There is no terminal transaction to cancel." },
+            { "XX51", "Cannot open the terminal port." },
+            { "XX90", "A terminal communication error occurred." },
+            { "XX91", "The terminal response timed out after approval." },
+            { "XX95", "SERIAL/TCP receive data processing error" },
+            { "XX96", "The terminal response timed out." },
+            { "XX98", "SERIAL/TCP send processing error" },
+            { "XX99", "An error occurred during the transaction." },
+            { "XXXX", "Invalid command code in the received message." },
         };
 
         public static readonly ClsCodeInfo RES_CODE_OK = new ClsCodeInfo("00");
@@ -110,7 +131,8 @@ namespace BralaRel.Define
         public static string GetResMsg(string param_s_code, ClsEnum.ENUM_RES_CODE param_enum, bool param_b_unknown = true)
         {
             string s_msg;
-            if (param_s_code != null && m_dic_res_msg[param_enum].TryGetValue(param_s_code, out s_msg))
+            var dic_msg = (param_enum == ClsEnum.ENUM_RES_CODE.CAT && ClsConfig.m_sPOS_LANG == "en-US") ? m_dic_cat_msg_en : m_dic_res_msg[param_enum];
+            if (param_s_code != null && dic_msg.TryGetValue(param_s_code, out s_msg))
             {
                 return s_msg;
             }

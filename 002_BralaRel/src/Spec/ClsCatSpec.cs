@@ -70,6 +70,7 @@ namespace BralaRel.Spec
             int nRet = 0;
 
             SetSendData(ClsCatSpecData.strSpecCode, s_pkt_type);
+            SetSendData(ClsCatSpecData.cmd_id, "\x01"); // 데이터 요청 (제어 프레임은 06/15/1B/04)
             out_c_data = new byte[8193];
 
             try
