@@ -82,7 +82,7 @@ namespace BralaRel
                     break;
 
                 case (int)WM_USER.WM_USER_SUPPORT:
-                    ClsFunc.ExcuteSecureProcess(ENUM_BATCH.LogSend);
+                    ClsFunc.ExcuteSecureProcess(ENUM_BATCH.LogSend, ClsFunc.SendMail_INIWrite("장애접수"));
                     break;
 
                 default:

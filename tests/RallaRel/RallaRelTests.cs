@@ -59,6 +59,25 @@ namespace RallaRel.Tests
         }
 
         [Fact]
+        public void Cmd1001_MailsTheTrayRequest()
+        {
+            // The tray's 장애접수 item: BralaRel writes the request and starts "<port> 1001 <file>".
+            string dir = NewRun(), mail = Path.Combine(dir, "mail");
+            WriteLog(dir, "a.log", 0);
+            BralaRel.Data.ClsConfig.m_sShop_Name = "본점";
+            BralaRel.Data.ClsConfig.m_sTerm_Id = "1234567890";
+            string sTmp = BralaRel.Common.ClsFunc.SendMail_INIWrite("장애접수");
+            File.Move(LOG + @"\" + sTmp, Path.Combine(dir, LOG + @"\" + sTmp));
+
+            Process sink = Serve($"\"{Repo}/stubs/SmtpSink/smtp_sink.py\" 127.0.0.1 25 \"{mail}\"", 25);
+            try { Run(dir, "29000 1001 " + sTmp); } finally { sink.Kill(); }
+
+            string eml = File.ReadAllText(Directory.GetFiles(mail).Single());
+            Assert.Matches(@"^\[장애접수\]\[[0-9.]+\]한달 로그 - 본점 매장 \(1234567890\)$", Subject(eml));
+            Assert.Contains("_1234567890_log.zip", eml);
+        }
+
+        [Fact]
         public void Cmd1001_SinkDown_FailsAndKeepsZip()
         {
             string dir = NewRun();
@@ -193,6 +212,10 @@ namespace RallaRel.Tests
         static void WriteTmp(string dir) => File.WriteAllText(Path.Combine(dir, LOG + @"\req.tmp"),
             "[COMMON]\r\nSUBJECT=[test] fault report\r\nTERM_ID=1234567890\r\nBODY=" + Convert.ToBase64String(EucKr.GetBytes("화면이 멈춥니다"))
             + "\r\nPERIOD=7\r\nEVENT_LOG_YN=N\r\n", EucKr);
+
+        /// <summary> The Subject header of a stored mail, a UTF-8 Q-encoded word, decoded. </summary>
+        static string Subject(string eml) => Encoding.UTF8.GetString(Regex.Matches(Regex.Match(eml, @"^Subject: =\?utf-8\?Q\?(.*)\?=\r?$", RegexOptions.Multiline | RegexOptions.IgnoreCase).Groups[1].Value, "=([0-9A-F]{2})|.")
+            .Cast<Match>().Select(m => m.Groups[1].Success ? Convert.ToByte(m.Groups[1].Value, 16) : (byte)(m.Value == "_" ? ' ' : m.Value[0])).ToArray());
 
         /// <summary> The base64 attachment of a stored mail. </summary>
         static byte[] Attachment(string eml)

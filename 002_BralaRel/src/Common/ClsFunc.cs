@@ -445,6 +445,28 @@ namespace BralaRel.Common
         }
 
         /// <summary>
+        /// 장애접수 요청 파일(RallaRel 1001 이 읽는 INI)을 로그 폴더에 만들고 그 이름을 돌려준다.
+        /// </summary>
+        public static string SendMail_INIWrite(string strTitle, string strPeriod = "31")
+        {
+            string sIniFile = string.Format("{0}.tmp", ClsString.ByteArrayToHexString(Guid.NewGuid().ToByteArray()));
+            try
+            {
+                StringBuilder sbIniText = new StringBuilder();
+                sbIniText.AppendLine("[COMMON]");
+                sbIniText.AppendLine(string.Format("SUBJECT=[{0}][{1}]한달 로그 - {2} 매장 ({3})", strTitle, ClsConfig.m_sAppVersion, ClsConfig.m_sShop_Name, ClsConfig.m_sTerm_Id));
+                sbIniText.AppendLine(string.Format("TERM_ID={0}", ClsConfig.m_sTerm_Id));
+                sbIniText.AppendLine(string.Format("PERIOD={0}", strPeriod));
+                File.WriteAllBytes(string.Format("{0}\\{1}", ClsDefine.LOG_FILE_DIR, sIniFile), Encoding.GetEncoding("ks_c_5601-1987").GetBytes(sbIniText.ToString()));
+            }
+            catch (System.Exception ex)
+            {
+                ClsLog.Log(Log_LevelsT.ERROR, Log_RolesT.FUNC, ex.ToString());
+            }
+            return sIniFile;
+        }
+
+        /// <summary>
         /// 보안프로세스 호출
         /// </summary>
         /// <returns></returns>

@@ -12,13 +12,15 @@ namespace BralaRel.DLL
     /// <summary>
     /// The standalone POS window's client of this agent. The maker's native module
     /// (ENUM_PROGRAM.IFDLL) is not available, so the request goes the way every POS sends one:
-    /// 5-digit length + JSON to 127.0.0.1:Sock_Port (Server/ClsClientSocket.cs). The reply's fields
-    /// are merged into the same data, and the window gets message param_n_msg with wParam 1, or
-    /// -99 when the call failed.
+    /// 5-digit length + JSON to 127.0.0.1:Sock_Port (Server/ClsClientSocket.cs). SetData fills the
+    /// next request and GetData reads the last call's reply: after TransData the request is empty
+    /// and the module holds that call's reply only, or nothing when the call failed. The window gets
+    /// message param_n_msg with wParam 1, or -99 when the call failed.
     /// </summary>
     public class ClsSecureDLL
     {
         private Dictionary<string, string> m_dicData = new Dictionary<string, string>();
+        private Dictionary<string, string> m_dicRecv = new Dictionary<string, string>();
         private bool m_bTrans = false;
 
         public bool LoadLibrary()
@@ -29,6 +31,7 @@ namespace BralaRel.DLL
         public void InitData()
         {
             m_dicData.Clear();
+            m_dicRecv.Clear();
         }
 
         public void SetData(string param_s_key, string param_s_value)
@@ -36,14 +39,15 @@ namespace BralaRel.DLL
             m_dicData[param_s_key] = param_s_value;
         }
 
+        /// <summary> A byte field goes as the Base64 of its EUC-KR bytes, as the agent reads PRINT_STRING. </summary>
         public void SetByte(string param_s_key, string param_s_value)
         {
-            m_dicData[param_s_key] = param_s_value;
+            m_dicData[param_s_key] = ClsString.Base64(true, param_s_value);
         }
 
         public string GetData(string param_s_key)
         {
-            return m_dicData.TryGetValue(param_s_key, out string value) ? value : "";
+            return m_dicRecv.TryGetValue(param_s_key, out string value) ? value : "";
         }
 
         public bool isTrans()
@@ -65,6 +69,7 @@ namespace BralaRel.DLL
             byte[] req = new byte[body.Length + 5];
             Buffer.BlockCopy(ClsString.GetEucKrB(string.Format("{0,5:D5}", body.Length)), 0, req, 0, 5);
             Buffer.BlockCopy(body, 0, req, 5, body.Length);
+            InitData();
 
             new Thread(() =>
             {
@@ -90,7 +95,7 @@ namespace BralaRel.DLL
 
                         foreach (KeyValuePair<string, JsonElement> item in JsonSerializer.Deserialize<Dictionary<string, JsonElement>>(ClsString.GetEucKr(res, 0, res.Length), null))
                         {
-                            m_dicData[item.Key] = item.Value.ToString();
+                            m_dicRecv[item.Key] = item.Value.ToString();
                         }
                         nResult = 1;
                     }
