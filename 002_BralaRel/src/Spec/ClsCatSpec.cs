@@ -86,13 +86,8 @@ namespace BralaRel.Spec
                 // 헤더(@msg_len 포함) + 바디
                 nRet = Put_in_buf(nRet, ref out_c_data, arrStrSpecField[1]);
 
-                out_c_data[nRet++] = ETX;
-
                 // msg_len: STX 다음부터 ETX 까지 (길이 2byte 제외)
-                int nBodyLen = nRet - 3;
-                out_c_data[1] = (byte)(nBodyLen >> 8);
-                out_c_data[2] = (byte)(nBodyLen & 0xFF);
-                out_c_data[nRet++] = CalcLrc(out_c_data, nRet); //LRC
+                nRet = EndFrame(out_c_data, nRet);
             }
             catch
             {

@@ -82,12 +82,7 @@ namespace BralaRel.Spec
                     nRet = Put_in_buf(nRet, ref out_c_data, arrStrSpecField[1]);
                 }
 
-                out_c_data[nRet++] = ETX;
-
-                int nBodyLen = nRet - 3;
-                out_c_data[1] = (byte)(nBodyLen >> 8);
-                out_c_data[2] = (byte)(nBodyLen & 0xFF);
-                out_c_data[nRet++] = CalcLrc(out_c_data, nRet); //LRC
+                nRet = EndFrame(out_c_data, nRet);
             }
             catch
             {

@@ -565,6 +565,22 @@ namespace BralaRel.Spec
         } // Put_out_dic
 
         /// <summary>
+        /// Ends a frame that starts with STX and a 2-byte length (the CAT and reader/pad frames):
+        /// writes ETX, the big-endian length of what follows the length field through ETX, then
+        /// the LRC. Returns the frame length.
+        /// </summary>
+        protected int EndFrame(byte[] ref_c_data, int param_n_pos)
+        {
+            ref_c_data[param_n_pos++] = ETX;
+
+            int nBodyLen = param_n_pos - 3;
+            ref_c_data[1] = (byte)(nBodyLen >> 8);
+            ref_c_data[2] = (byte)(nBodyLen & 0xFF);
+            ref_c_data[param_n_pos++] = CalcLrc(ref_c_data, param_n_pos); //LRC
+            return param_n_pos;
+        }
+
+        /// <summary>
         /// XORs the bytes after STX. Buffer positions past param_nlen - 2 are zero, so the loop
         /// effectively covers param_calcData[1..param_nlen-2]. For a 10-byte packet, bytes 1 to 8
         /// are combined. param_nlen - 2 must not exceed the 8193-byte work buffer.
