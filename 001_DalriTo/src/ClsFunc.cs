@@ -877,9 +877,10 @@ namespace DalriTo
 
                 while (char.IsDigit(str, endIdx))
                 {
-                    if (firstZeroSkipped && str[endIdx].Equals("0"))
+                    if (firstZeroSkipped && str[endIdx] == '0')
                     {
                         startIdx++;
+                        endIdx++;
                     }
                     else
                     {
