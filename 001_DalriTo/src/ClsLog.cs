@@ -298,12 +298,19 @@ namespace DalriTo
 					// The lock is taken on the writer object itself. A writer swapped out at a day
 					// change is a different object, so a writer in use by another thread is not
 					// covered by the new lock.
-					Monitor.Enter(ClsLog.m_File);
-					ClsLog.m_File.WriteLine(param_s_log);
-					// The buffer is flushed after every line so that entries already written
-					// survive a crash. The cost is one disk write per entry.
-					ClsLog.m_File.Flush();
-					Monitor.Exit(ClsLog.m_File);
+					StreamWriter lockedFile = ClsLog.m_File;
+					Monitor.Enter(lockedFile);
+					try
+					{
+						ClsLog.m_File.WriteLine(param_s_log);
+						// The buffer is flushed after every line so that entries already written
+						// survive a crash. The cost is one disk write per entry.
+						ClsLog.m_File.Flush();
+					}
+					finally
+					{
+						Monitor.Exit(lockedFile);
+					}
 				}
 			}
 			catch
