@@ -341,11 +341,11 @@ namespace BralaRel.BizCat
 
             // 바코드 형식
             if (param_n_Type == 1)       // UPC
-                out_c_data[n_size++] = 69;
+                out_c_data[n_size++] = 65;
             else if (param_n_Type == 2)  // EAN
-                out_c_data[n_size++] = 72;
+                out_c_data[n_size++] = 67;
             else if (param_n_Type == 3)  // CODE 39
-                out_c_data[n_size++] = 73;
+                out_c_data[n_size++] = 69;
             else
                 out_c_data[n_size++] = 73;    // EAN 128 / CODE 128
 
