@@ -36,9 +36,9 @@ namespace BralaRel.BizPos
                 // at all, the whole input is kept as it is.
                 if (iPos_Last_ETB > ClsDefineConst.g_iPRO_HEADER)
                 {
-                    // The cut is made in bytes, and the length of iPos_Last_ETB + 1 keeps the ETX
+                    // The cut is made at the character position of the last ETX and keeps the ETX
                     // itself. The ETX then becomes a space in the next step.
-                    sData = ClsString.SubStringB(param_s_data, 0, iPos_Last_ETB + 1, false);
+                    sData = param_s_data.Substring(0, iPos_Last_ETB + 1);
                 }
                 else
                 {
@@ -173,6 +173,7 @@ namespace BralaRel.BizPos
             catch (Exception e)
             {
                 ClsLog.Log(Log_LevelsT.TOAST, Log_RolesT.MAIN, e.ToString());
+                return false;
             }
 
             return true;
