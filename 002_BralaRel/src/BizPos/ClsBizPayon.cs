@@ -109,6 +109,8 @@ namespace BralaRel.BizPos
         /// </summary>
         private void Event_Dongle_BLOACK_1(object sender, PublisherEventArgs e)
         {
+            m_clsSerial.Event_dongle_result -= new ClsSerial.Delegete_dongle_result(Event_Dongle_BLOACK_1);
+
             ClsSerial clsSerial = (ClsSerial)sender;
 
             m_clsPayData.ResCd = clsSerial.GetRecvData("strResCd");
@@ -164,6 +166,8 @@ namespace BralaRel.BizPos
         /// </summary>
         private void Event_Dongle_BLOACK_2(object sender, PublisherEventArgs e)
         {
+            m_clsSerial.Event_dongle_result -= new ClsSerial.Delegete_dongle_result(Event_Dongle_BLOACK_2);
+
             ClsSerial clsSerial = (ClsSerial)sender;
 
             m_clsPayData.ResCd = clsSerial.GetRecvData("strResCd");
