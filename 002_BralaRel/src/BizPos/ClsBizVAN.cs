@@ -350,9 +350,11 @@ namespace BralaRel.BizPos
 
             // EMV-DATA
             m_clsVAN.SetSendData("emv_data", m_clsPayData.EMV_Data);
-            // This overrides the header's "0" only for IC transactions with EMV data present.
+            // This is "1" only for IC transactions with EMV data present, otherwise "0".
             if (m_clsPayData.TX_Type == ClsEnum.ENUM_TX_TYPE.IC && !String.IsNullOrEmpty(m_clsPayData.EMV_Data))
                 m_clsVAN.SetSendData("emv_data_cd", "1");
+            else
+                m_clsVAN.SetSendData("emv_data_cd", "0");
 
             // 비밀번호
             m_clsVAN.SetSendData("passwd", m_clsPayData.PinData);
