@@ -479,6 +479,11 @@ namespace BralaRel
 
             m_bClose = true;
 
+            m_cls_IC_Serial.Event_dongle_result -= Event_Dongel_IC_A0;
+            m_cls_IC_Serial.Event_dongle_result -= Event_Dongle_SWIPE;
+            m_cls_IC_Serial.Event_dongle_result -= Event_Dongle_KEYIN;
+            m_cls_PAD_Serial.Event_dongle_result -= Event_SignPAD;
+
             // Only the sessions that were actually opened are ended, as tracked by m_bReader and
             // m_bSignPad.
             if (m_bReader)
