@@ -449,10 +449,17 @@ namespace BralaRel.Common
                 {
                     // The lock covers the write but not the roll-over above, and any exception is
                     // swallowed, so a logging failure never reaches the caller.
-                    Monitor.Enter(m_File);
-                    m_File.WriteLine(param_s_log);
-                    m_File.Flush();
-                    Monitor.Exit(m_File);
+                    StreamWriter file = m_File;
+                    Monitor.Enter(file);
+                    try
+                    {
+                        file.WriteLine(param_s_log);
+                        file.Flush();
+                    }
+                    finally
+                    {
+                        Monitor.Exit(file);
+                    }
                 }
 
             }
