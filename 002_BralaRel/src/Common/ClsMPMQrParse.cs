@@ -99,9 +99,9 @@ namespace BralaRel.Common
 
 			try
 			{
-				// The tag is found by substring search, so the same digits inside an earlier value
-				// can match by mistake.
-				nIndex = param_s_data.IndexOf(param_s_key, param_n_start_pos);
+				// The tag is found by stepping over each tag, length and value from the start
+				// position, so digits inside a value are never taken as a tag.
+				nIndex = FindTag(param_s_data, param_s_key, param_n_start_pos);
 
 				if (nIndex >= 0)
 				{
@@ -127,9 +127,9 @@ namespace BralaRel.Common
 				}
 				else
 				{
-					// A missing tag resets the position to 0, so the next tag is searched from the
-					// start of the data.
-					nIndex = 0;
+					// A missing tag keeps the position, so the next tag is searched from the
+					// same place.
+					nIndex = param_n_start_pos;
 				}
 
 			}
@@ -140,6 +140,20 @@ namespace BralaRel.Common
 
 
 			return nIndex;
+		}
+
+		private int FindTag(string param_s_data, string param_s_key, int param_n_start_pos)
+		{
+			int nPos = param_n_start_pos;
+			while (nPos + 4 <= param_s_data.Length)
+			{
+				if (ClsString.SubStringB(param_s_data, nPos, 2, false) == param_s_key)
+				{
+					return nPos;
+				}
+				nPos = nPos + 4 + Math.Max(ClsString.NvlToInt32(ClsString.SubStringB(param_s_data, nPos + 2, 2, false), 0), 0);
+			}
+			return -1;
 		}
 
 		/// <summary>
