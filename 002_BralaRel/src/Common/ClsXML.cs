@@ -2,6 +2,7 @@ using BralaRel.Define;
 using System;
 using System.Data;
 using System.IO;
+using System.Linq;
 using System.Xml;
 using System.Xml.Linq;
 
@@ -12,6 +13,8 @@ namespace BralaRel.Common
     /// </summary>
     public class ClsXML
     {
+        private bool m_bRecovering = false;
+
         /// <summary>
         /// Makes sure the file exists with an empty SecurePOS root before any load, so callers
         /// never hit a missing-file error on first use. An existing file is left untouched.
@@ -64,9 +67,9 @@ namespace BralaRel.Common
                 XmlDocument docXml = new XmlDocument();
                 docXml.Load(param_s_FilePath);
                 XmlNode nodeChild = docXml.DocumentElement;
-                // SelectNodes returns a snapshot list, so removing elements from the document
-                // while iterating over it does not skip any entries.
-                foreach (XmlElement ele in docXml.SelectNodes("SecurePOS/INTEGRITY"))
+                // The selected nodes are copied into a list first, so removing elements from the
+                // document while iterating over it does not skip any entries.
+                foreach (XmlElement ele in docXml.SelectNodes("SecurePOS/INTEGRITY").Cast<XmlElement>().ToList())
                 {
                     // Only the first 10 characters of DATE, the date part, are compared, so an
                     // entry from 23:59 yesterday has a Days difference of 1 and is removed, while
@@ -127,7 +130,8 @@ namespace BralaRel.Common
             catch (Exception ex)
             {
                 ClsLog.Log(Log_LevelsT.TOAST, Log_RolesT.FUNC, ex.ToString(), "WriteXML");
-                BrokenXML(param_s_FilePath, strPort);
+                if (!m_bRecovering)
+                    BrokenXML(param_s_FilePath, strPort);
             }
         }
         /// <summary>
@@ -212,14 +216,22 @@ namespace BralaRel.Common
         /// </summary>
         public void BrokenXML(string param_s_FilePath, string param_s_port)
         {
-            ClsXML clsXML = new ClsXML();
-            FileInfo fileInfo = new FileInfo(param_s_FilePath);
-            if (fileInfo.Exists)
+            try
             {
-                fileInfo.Delete();
-                clsXML.DailyCreateXML(param_s_FilePath); // 새로운 XML 생성
-                // WriteXML can call back into BrokenXML if this write also fails.
-                clsXML.WriteXML(param_s_FilePath, param_s_port, ClsEnum.ENUM_REQ_INFO.NEW, "99", "파일손상"); // 시작 데이타
+                ClsXML clsXML = new ClsXML();
+                clsXML.m_bRecovering = true;
+                FileInfo fileInfo = new FileInfo(param_s_FilePath);
+                if (fileInfo.Exists)
+                {
+                    fileInfo.Delete();
+                    clsXML.DailyCreateXML(param_s_FilePath); // 새로운 XML 생성
+                    // If this write also fails, WriteXML only logs and does not call back into BrokenXML.
+                    clsXML.WriteXML(param_s_FilePath, param_s_port, ClsEnum.ENUM_REQ_INFO.NEW, "99", "파일손상"); // 시작 데이타
+                }
+            }
+            catch (Exception ex)
+            {
+                ClsLog.Log(Log_LevelsT.TOAST, Log_RolesT.FUNC, ex.ToString(), "BrokenXML");
             }
         }
     }
