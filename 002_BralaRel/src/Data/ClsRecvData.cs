@@ -526,13 +526,16 @@ namespace BralaRel.Data
                         if (!String.IsNullOrEmpty((string)pinfo.GetValue(obj)))
                         {
                             strBuf.Append("|");
-                            // PASS_WD is the only field masked in this line. Any other field
-                            // holding secret data is written as-is unless it is added to this
-                            // check.
-                            if (pinfo.Name == nameof(PASS_WD))
+                            // PASS_WD and the card, check, point card and signature fields are
+                            // masked in this line. Any other field holding secret data is written
+                            // as-is unless it is added to this check.
+                            if (pinfo.Name == nameof(PASS_WD) || pinfo.Name == nameof(ENC_DATA)
+                                || pinfo.Name == nameof(CHK_ACC) || pinfo.Name == nameof(CHK_ID)
+                                || pinfo.Name == nameof(USER_DATA) || pinfo.Name == nameof(RESERVED_2)
+                                || pinfo.Name == nameof(SIGN_REQ_DATA))
                             {
                                 // The mask has a fixed length, so the log does not reveal the
-                                // password's length either.
+                                // value's length either.
                                 strBuf.Append("****");
                             }
                             else
