@@ -546,9 +546,14 @@ namespace BralaRel.Data
                         if (!String.IsNullOrEmpty((string)pinfo.GetValue(obj)))
                         {
                             strBuf.Append("|");
-                            // PIN_DATA is the only field masked here. KEY_DOWN_* values, SIGN_DATA
-                            // and CUST_DATA are written in full.
-                            if (pinfo.Name == nameof(PIN_DATA))
+                            // PIN_DATA, KEY_DOWN_* values, SIGN_DATA and CUST_DATA are masked here.
+                            if (pinfo.Name == nameof(PIN_DATA)
+                                || pinfo.Name == nameof(KEY_DOWN_RANDOM)
+                                || pinfo.Name == nameof(KEY_DOWN_HASH)
+                                || pinfo.Name == nameof(KEY_DOWN_SIGN)
+                                || pinfo.Name == nameof(KEY_DOWN_ENC_DATA)
+                                || pinfo.Name == nameof(SIGN_DATA)
+                                || pinfo.Name == nameof(CUST_DATA))
                             {
                                 strBuf.Append("****");
                             }
