@@ -224,6 +224,8 @@ namespace BralaRel
         private void Exit(String param_s_rescd, ClsEnum.ENUM_RES_CODE param_enum = ClsEnum.ENUM_RES_CODE.VCAT)
         {
             StopTimer();
+            m_clsSerial.Event_dongle_result -= Event_SignPAD_CMD_A0;
+            m_clsSerial.Event_dongle_result -= Event_SignPAD;
 
             // The end command is sent on every exit path so the pad leaves PIN-entry mode; the PIN
             // fields stay empty unless B4 arrived.
