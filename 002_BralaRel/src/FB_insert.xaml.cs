@@ -75,8 +75,8 @@ namespace BralaRel
                 Exit("R105", ClsEnum.ENUM_RES_CODE.VCAT);
                 return;
             }
-            // Attached only after A7 is sent successfully, and never detached here, so the shared
-            // serial object keeps a reference to this window after it closes.
+            // Attached only after A7 is sent successfully, and detached again in Exit when the
+            // window closes.
             m_cls_IC_Serial.Event_dongle_result += new ClsSerial.Delegete_dongle_result(this.Event_Dongle_CMD);
 
             EnableWinProc();
@@ -220,6 +220,7 @@ namespace BralaRel
 
             if (m_bClose == true) return;
             m_bClose = true;
+            m_cls_IC_Serial.Event_dongle_result -= new ClsSerial.Delegete_dongle_result(this.Event_Dongle_CMD);
             ClsBizDongle.DongleEnd_CMD_AO(m_cls_IC_Serial, false);
             m_clsPayData.ResCd = param_s_rescd;
             m_clsPayData.ResMsg = ClsCode.GetResMsg(param_s_rescd, param_enum, false);
