@@ -125,6 +125,7 @@ namespace BralaRel
         private void Exit(string param_s_rescd, ClsEnum.ENUM_RES_CODE param_enum = ClsEnum.ENUM_RES_CODE.VCAT)
         {
             StopTimer();
+            m_cls_IC_Serial.Event_dongle_result -= new ClsSerial.Delegete_dongle_result(this.Event_Dongle_CMD);
             ClsBizDongle.DongleEnd_CMD_AO(m_cls_IC_Serial, false);
             m_clsPayData.ResCd = param_s_rescd;
             m_clsPayData.ResMsg = ClsCode.GetResMsg(param_s_rescd, param_enum, false);
