@@ -28,8 +28,8 @@ namespace BralaRel
         /// </summary>
         private int m_nStartCnt = 0;
         /// <summary>
-        /// Cancel is only recorded here; the poll loop reads it when the next reader reply arrives,
-        /// so the window closes on that reply, not at once.
+        /// Cancel is only recorded here; the next timer tick or reader reply reads it, so the
+        /// window closes then, not at once.
         /// </summary>
         private bool m_bUserCancel = false;
         System.Timers.Timer m_timer = new System.Timers.Timer();
@@ -120,11 +120,16 @@ namespace BralaRel
             //IC상태 확인 1초딜레이
             if (m_nStartCnt++ == 1) Dongle_CMD_4A();
 
-            // Timeout here only stops the countdown. The close with "R214" happens in the reply
-            // handler once it sees m_nTimeOut at or below zero.
+            // Cancel and timeout are also acted on here, so a reader that stops replying cannot
+            // keep the window open.
+            if (m_bUserCancel)
+            {
+                Exit("R203");
+                return;
+            }
             if (m_nTimeOut-- <= 0)
             {
-                StopTimer();
+                Exit("R214");
                 return;
             }
 
@@ -136,7 +141,7 @@ namespace BralaRel
         private bool Dongle_CMD_4A()
         {
             bool bRetVal = false;
-            if (m_cls_IC_Serial == null || m_clsPayData == null) return false;
+            if (m_bClose || m_cls_IC_Serial == null || m_clsPayData == null) return false;
 
             try
             {
@@ -149,8 +154,8 @@ namespace BralaRel
 
                 if (m_cls_IC_Serial.DongleTrans("4A"))
                 {
-                    // The handler is attached only after a successful send and is never removed,
-                    // so each retry adds another subscription to the same event.
+                    // The handler is attached only after a successful send; Init above removes
+                    // every earlier subscription, so each retry keeps a single one.
                     m_cls_IC_Serial.Event_dongle_result += Event_Dongle_CMD_4A;
                     bRetVal = true;
                 }
@@ -188,8 +193,8 @@ namespace BralaRel
                     return;
                 }
 
-                // Timeout and user cancel are only checked after a successful reply with the card
-                // still in, so a reader that stops replying keeps the window open.
+                // Timeout and user cancel are also checked here after a successful reply with the
+                // card still in.
                 if (m_nTimeOut <= 0)
                 {
                     Exit("R214");
@@ -242,6 +247,7 @@ namespace BralaRel
         private void Exit(string param_s_rescd, ClsEnum.ENUM_RES_CODE param_enum = ClsEnum.ENUM_RES_CODE.VCAT)
         {
             StopTimer();
+            if (m_cls_IC_Serial != null) m_cls_IC_Serial.Event_dongle_result -= Event_Dongle_CMD_4A;
 
             // Several replies or handlers may reach Exit; only the first one records a result.
             if (m_bClose) return;
@@ -291,7 +297,7 @@ namespace BralaRel
             {
                 case (int)(ClsEnum.WM_POS.WM_POS_KEY_DOWN):                    
                     ClsLog.Log(Log_LevelsT.INFO, Log_RolesT.CARD, "취소메시지");
-                    // Does not close the window; the next poll reply turns this flag into "R203".
+                    // Does not close the window; the next timer tick or poll reply turns this flag into "R203".
                     m_bUserCancel = true;
                     break;
                 default:
