@@ -137,6 +137,10 @@ namespace BralaRel
         void Exit(string param_s_rescd, ENUM_RES_CODE param_enum = ENUM_RES_CODE.VCAT)
         {
             StopTimer();
+            if (m_cls_IC_Serial != null)
+            {
+                m_cls_IC_Serial.Event_dongle_result -= new ClsSerial.Delegete_dongle_result(Event_Dongle_CMD_A0);
+            }
             // ResCd and ResMsg are set before the log and the close, so whoever opened this dialog
             // reads them from the shared payment record.
             m_clsPayData.ResCd = param_s_rescd;
