@@ -607,7 +607,7 @@ namespace BralaRel
                         if (ClsBizDongle.Dongle_CMD_A8(cls_serial, m_clsPayData, false))
                         {
                             m_bIC_End_Init = true;
-                            m_cls_IC_Serial.Event_dongle_result += new ClsSerial.Delegete_dongle_result(Event_Dongle_A8);
+                            cls_serial.Event_dongle_result += new ClsSerial.Delegete_dongle_result(Event_Dongle_A8);
                             // This returns without Exit. The popup stays open, hidden, until the
                             // A8 reply arrives.
                             return;
