@@ -149,6 +149,7 @@ namespace BralaRel
             // Stop the timer first so a late Elapsed cannot call Exit a second time on a closing
             // window.
             StopTimer();
+            if (m_cls_IC_Serial != null) m_cls_IC_Serial.Event_dongle_result -= Event_Dongle_CMD_A1;
             ClsLog.Log(Log_LevelsT.INFO, Log_RolesT.CARD, string.Format("RES_CD [{0}] RES_MSG [{1}]", param_s_rescd, ClsCode.GetResMsg(param_s_rescd, param_enum, false)));
             this.Topmost = false;
             Window.GetWindow(this).Close();
