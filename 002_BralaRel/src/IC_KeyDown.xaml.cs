@@ -172,6 +172,7 @@ namespace BralaRel
                     {
                         // Each step adds its own handler on the same serial object, and StartTimer
                         // restarts the timeout for the new step.
+                        spec.Event_dongle_result -= Event_Dongle_CMD_A3;
                         spec.Event_dongle_result += Event_Dongle_CMD_A4;
                         StartTimer((m_nTimeOut * 1000) + 1000);
                     }
@@ -225,6 +226,7 @@ namespace BralaRel
                     spec.SetSendData("strEncKey", m_clsSendJson.KEY_DOWN_ENC_DATA);
                     if (spec.DongleTrans("A5", false) == true)
                     {
+                        spec.Event_dongle_result -= Event_Dongle_CMD_A4;
                         spec.Event_dongle_result += Event_Dongle_CMD_A5;
                         StartTimer((m_nTimeOut * 1000) + 1000);
                     }
@@ -282,6 +284,12 @@ namespace BralaRel
         private void Exit(System.String param_s_rescd, ENUM_RES_CODE param_enum = ENUM_RES_CODE.VCAT)
         {
             StopTimer();
+            if (m_cls_IC_Serial != null)
+            {
+                m_cls_IC_Serial.Event_dongle_result -= Event_Dongle_CMD_A3;
+                m_cls_IC_Serial.Event_dongle_result -= Event_Dongle_CMD_A4;
+                m_cls_IC_Serial.Event_dongle_result -= Event_Dongle_CMD_A5;
+            }
             // Store the code and message in the shared pay data so the caller can read the outcome
             // after the window closes.
             m_clsPayData.ResCd = param_s_rescd;
