@@ -330,6 +330,9 @@ namespace BralaRel
             // tick that runs later returns here.
             m_bClose = true;
 
+            m_cls_IC_Serial.Event_dongle_result -= Event_Dongel_NFC_A0;
+            m_cls_IC_Serial.Event_dongle_result -= Event_Dongle_NFC_6A;
+
             // The reader is told to end the session on every exit path: success, failure, timeout
             // and user cancel.
             ClsBizDongle.DongleEnd_CMD_AO(m_cls_IC_Serial);
