@@ -323,6 +323,8 @@ namespace BralaRel
             {
                 ClsBizDongle.DongleEnd_CMD_AO(m_clsSerial, true);
             }
+            m_clsSerial.Event_dongle_result -= Event_SignPAD_CMD_A0;
+            m_clsSerial.Event_dongle_result -= Event_SignPAD;
             // Results are written into m_clsSignPadData before Close, because the caller reads
             // them from that shared object.
             m_clsSignPadData.PinLen = m_strPinLen;
