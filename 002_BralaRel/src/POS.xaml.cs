@@ -451,6 +451,7 @@ namespace BralaRel
                         // The same amount is sent as both TOT_AMT and ORG_AMT.
                         m_clsDLL.SetData("TOT_AMT", ClsString.TrimAMT(m_strInData));
                         m_clsDLL.SetData("ORG_AMT", ClsString.TrimAMT(m_strInData));
+                        NextStepSetData(ENUM_STEP_INFO.Step0, "카드정보를 조회중입니다", "", "", 0);
                         SendTransData();
                         break;
 
@@ -1307,22 +1308,26 @@ namespace BralaRel
             switch (m_clsPayData.PAY_TYPE)
             {
                 case ENUM_MENU_INFO.Credit:
+                    m_clsDLL.InitData();
                     eResend = ENUM_MENU_INFO.CreditCancel;
                     m_clsDLL.SetData("INS_MON", m_clsPayData.INS_MON);
                     break;
 
                 case ENUM_MENU_INFO.UnionCredit:
+                    m_clsDLL.InitData();
                     eResend = ENUM_MENU_INFO.UnionCreditCancel;
                     m_clsDLL.SetData("INS_MON", m_clsPayData.INS_MON);
                     break;
 
                 case ENUM_MENU_INFO.Cashreceipt:
+                    m_clsDLL.InitData();
                     eResend = ENUM_MENU_INFO.CashreceiptCancel;
                     m_clsDLL.SetData("CASH_GBN", m_clsPayData.CASH_GBN);
                     m_clsDLL.SetData("CANCEL_CD", "1");
                     break;
 
                 case ENUM_MENU_INFO.CashIC:
+                    m_clsDLL.InitData();
                     eResend = ENUM_MENU_INFO.CashICCancel;
                     break;
                 default:
