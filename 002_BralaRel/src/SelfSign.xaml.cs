@@ -269,6 +269,8 @@ namespace BralaRel
     {
       StopTimer(m_sign_timer);
       StopTimer(m_signpad_timer);
+      m_clsSerial.Event_dongle_result -= Event_PAD_CMD_A0;
+      m_clsSerial.Event_dongle_result -= Event_SignPAD;
       // DongleEnd is sent only after A1 succeeded, so the pad is not told to end a session it
       // never started.
       if (m_bSignPad)
