@@ -826,7 +826,11 @@ namespace BralaRel.Server
                     //2022.11.11. 소켓확인 검토
                     if (Client_IsConnected())
                     {
-                        int n_SendRet = m_Sock.Send(m_cSendBuff, n_SendLen, SocketFlags.None);
+                        int n_SendRet = n_SendLen;
+                        if (m_sslStream == null)
+                            n_SendRet = m_Sock.Send(m_cSendBuff, n_SendLen, SocketFlags.None);
+                        else
+                            m_sslStream.Write(m_cSendBuff, 0, n_SendLen);
                         ClsLog.Log(Log_LevelsT.INFO, Log_RolesT.MAIN, string.Format("POS<-VCAT : Socket Send  Ret:[{0}][{1}]", n_SendRet, ClsString.GetEucKr(m_cSendBuff, 0)));
 
                         if (n_SendRet > 0) bsend = true;
