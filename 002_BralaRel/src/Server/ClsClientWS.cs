@@ -207,11 +207,13 @@ namespace BralaRel.Server
                         case 0x9:
                             {
                                 ClsLog.Log(Log_LevelsT.TRACE, Log_RolesT.MAIN, string.Format("POS->VCAT : WebSocket Ping"), "GetRecvData");
+                                pos = SkipControlFrame(param_c_data, pos);
                             }
                             break;
                         case 0xA:
                             {
                                 ClsLog.Log(Log_LevelsT.TRACE, Log_RolesT.MAIN, string.Format("POS->VCAT : WebSocket Pong"), "GetRecvData");
+                                pos = SkipControlFrame(param_c_data, pos);
                                 break;
                             }
                         default:
@@ -301,6 +303,13 @@ namespace BralaRel.Server
         /// The 4-byte key repeats over the payload. XOR undoes itself, so this both masks and
         /// unmasks.
         /// </summary>
+        private static int SkipControlFrame(byte[] data, int pos)
+        {
+            int b = data[pos++];
+            // Control frames carry at most 125 payload bytes, so the 7-bit length is used.
+            return pos + ((b & 0x80) != 0 ? 4 : 0) + (b & 0x7f);
+        }
+
         private static byte[] ApplyMask(IReadOnlyList<byte> msg, IReadOnlyList<byte> mask)
         {
             var decoded = new byte[msg.Count];
