@@ -31,7 +31,7 @@ namespace BralaRel.Server
                 m_bSSLStream = param_b_SSL;
 
                 m_ServerSocket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
-                m_ServerSocket.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.IpTimeToLive, 1);
+                m_ServerSocket.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, 1);
                 LingerOption lingerOption = new LingerOption(true, 5);
                 m_ServerSocket.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.Linger, lingerOption);
                 m_ServerSocket.Bind(new IPEndPoint(IPAddress.Any, param_n_port));
