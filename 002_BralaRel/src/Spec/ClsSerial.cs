@@ -1123,15 +1123,22 @@ namespace BralaRel.Spec
                 try
                 {
                     m_pNetSteram.ReadTimeout = nTimeOut * 1000;
+                    NetworkStream pStream = m_pNetSteram;
                      
 
                     // The loop runs while the stream exists. Close sets m_pNetSteram to null, so
                     // publishing a result (which calls Close) ends the loop after one frame.
-                    while (null != m_pNetSteram)
+                    while (null != m_pNetSteram && pStream == m_pNetSteram)
                     {
                         // 전문 길이 수신
-                        m_nRecvLen += m_pNetSteram.Read(m_cRecv, 0, 3);
-                        if (m_nRecvLen >= 3)
+                        int n_head_len;
+                        do
+                        {
+                            n_head_len = m_pNetSteram.Read(m_cRecv, m_nRecvLen, (m_nRecvLen < 3) ? (3 - m_nRecvLen) : 3);
+                            m_nRecvLen += n_head_len;
+                        }
+                        while (0 < n_head_len && m_nRecvLen < 3);
+                        if (0 < n_head_len && m_nRecvLen >= 3)
                         {
                             if (m_nSpec_Type == TYPE_SPEC.PAD && GetSendData("strSpecCode") == "A1" && m_cRecv[1] == 0xB1)
                             {
