@@ -600,9 +600,9 @@ namespace BralaRel.Spec
                     {
                         ClsMassge.SendCatProcMsg(m_cls_RecvJson, GetPKTType(), m_nTimeOut);
                     }
-                    // m_nTimeOut is in seconds, but SendTCP multiplies its argument by 1000 again,
-                    // so the receive timer interval here is m_nTimeOut * 1,000,000 ms.
-                    b_result = SendTCP(c_send_data, n_result_len, m_nTimeOut * 1000);
+                    // m_nTimeOut is in seconds, and SendTCP converts its argument to milliseconds
+                    // for the receive timer.
+                    b_result = SendTCP(c_send_data, n_result_len, m_nTimeOut);
                     if (b_result == false)
                     {
                         out_err_code = "XX90";
