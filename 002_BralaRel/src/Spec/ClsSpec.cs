@@ -266,10 +266,14 @@ namespace BralaRel.Spec
                 case "sign_data":
                     // Keeps the first 6 characters and stars out the rest at the trimmed length. A
                     // 10-character value becomes 6 characters plus "****". Values of 6 characters
-                    // or fewer are logged unmasked.
+                    // or fewer are starred out entirely.
                     if (nLen > 6)
                     {
                         sRet = sRet.Substring(0, 6).PadRight(nLen, '*');
+                    }
+                    else
+                    {
+                        sRet = new string('*', nLen);
                     }
                     break;
                 default:
