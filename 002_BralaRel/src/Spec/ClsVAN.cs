@@ -20,7 +20,7 @@ namespace BralaRel.Spec
 
         public ClsVAN(string param_s_spec = "", string param_s_conn_str = "")
         {
-            Init(param_s_conn_str, param_s_spec);
+            Init(param_s_spec, param_s_conn_str);
         }
 
         public void Init(string param_s_spec = "", string param_s_conn_str = "")
@@ -141,7 +141,6 @@ namespace BralaRel.Spec
                 stream.WriteTimeout = 3000;
                 stream.Write(send_data, 0, nRet);
                 ClsLog.Log(Log_LevelsT.INFO, Log_RolesT.VAN, string.Format("{0}->VAN : 전문전송 성공 LEN[{1}] DATA[{2}...] DNS[{3}] PORT[{4}]", m_strTag, nRet, nRet > 107 ? ClsString.SubStringB(ClsString.GetEucKr(send_data, 0, 0), 0, 107) : ClsString.GetEucKr(send_data, 0, 0), m_sVAN_DNS, m_nVAN_PORT));
-                ClsFunc.ClearMemory(send_data, send_data.Length);
 
 
 
@@ -206,6 +205,8 @@ namespace BralaRel.Spec
                     }
                 }
 
+                ClsFunc.ClearMemory(send_data, send_data.Length);
+
                 if (!bReadACK)
                 {
                     return 0;
@@ -219,6 +220,11 @@ namespace BralaRel.Spec
                 else //가상앱카드
                 {
                     b_recv_data = Decrypt(b_recv_data);
+                    if (b_recv_data[0] != (byte)PROTOCOLS.STX)
+                    {
+                        ClsLog.Log(Log_LevelsT.ERROR, Log_RolesT.VAN, string.Format("{0}<-VAN : 전문복호화 실패", m_strTag));
+                        return 0;
+                    }
                     ParseSpec(b_recv_data);
                 }
 
