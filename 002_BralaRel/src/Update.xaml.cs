@@ -23,8 +23,8 @@ namespace BralaRel
         private string remoteUrl;
         private string remoteChecksum;
 
-        private string downloadFile = @"C:\Users\devuser\Desktop\update.zip";
-        private string updateDir = @"C:\Users\devuser\Desktop\update";
+        private string downloadFile = Path.Combine(Path.GetTempPath(), "update.zip");
+        private string updateDir = Path.Combine(Path.GetTempPath(), "update");
 
         public Update()
         {
