@@ -98,9 +98,8 @@ namespace BralaRel
                 readerInfo.tb_KtcNo.Text = ClsConfig.m_sReader_KtcNo;
                 readerInfo.tb_firmwareVer.Text = ClsConfig.m_sReader_FirmVer;
                 // Only the first 12 characters of the KTC number are checked, so a stored KTC
-                // number shorter than 12 characters makes Substring throw here and the constructor
-                // fails.
-                if (false == string.IsNullOrEmpty(ClsConfig.m_sReader_KtcNo) && ClsDefine.Check_PAYON_YN(ClsConfig.m_sReader_KtcNo.Substring(0, 12)))
+                // number shorter than 12 characters is not checked.
+                if (false == string.IsNullOrEmpty(ClsConfig.m_sReader_KtcNo) && ClsConfig.m_sReader_KtcNo.Length >= 12 && ClsDefine.Check_PAYON_YN(ClsConfig.m_sReader_KtcNo.Substring(0, 12)))
                 {   //페이온 대상
                     readerInfo.lb_payon.Visibility = readerInfo.cb_payon.Visibility = Visibility.Visible;
                 }
@@ -117,7 +116,7 @@ namespace BralaRel
                 nfcDongleInfo.tb_serialNo.Text = ClsConfig.m_sNFCDongle_SerialNo;
                 nfcDongleInfo.tb_KtcNo.Text = ClsConfig.m_sNFCDongle_KtcNo;
                 nfcDongleInfo.tb_firmwareVer.Text = ClsConfig.m_sNFCDongle_FirmVer;
-                if (false == string.IsNullOrEmpty(ClsConfig.m_sNFCDongle_KtcNo) && ClsDefine.Check_PAYON_YN(ClsConfig.m_sNFCDongle_KtcNo.Substring(0, 12)))
+                if (false == string.IsNullOrEmpty(ClsConfig.m_sNFCDongle_KtcNo) && ClsConfig.m_sNFCDongle_KtcNo.Length >= 12 && ClsDefine.Check_PAYON_YN(ClsConfig.m_sNFCDongle_KtcNo.Substring(0, 12)))
                 {   //페이온 대상
                     nfcDongleInfo.lb_payon.Visibility = nfcDongleInfo.cb_payon.Visibility = Visibility.Visible;
                 }
