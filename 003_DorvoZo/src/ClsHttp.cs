@@ -278,9 +278,11 @@ namespace DorvoZo
             request = null;
             response = null;
 
+            FileStream fsLocal = null;
+
             try
             {
-                FileStream fsLocal = new FileStream(sFilePath, FileMode.Create);
+                fsLocal = new FileStream(sFilePath, FileMode.Create);
 
                 request = (HttpWebRequest)WebRequest.Create(m_HttpsPath + sFileName);
                 response = (HttpWebResponse)request.GetResponse();
@@ -342,6 +344,10 @@ namespace DorvoZo
             catch (Exception ex)
             {
                 ClsLog.Log(Log_LevelsT.ERROR, Log_RolesT.FUNC, ex.ToString(), "DownloadFile");
+                if (fsLocal != null)
+                {
+                    fsLocal.Close();
+                }
             }
         }
     }
