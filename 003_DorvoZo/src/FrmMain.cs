@@ -666,7 +666,8 @@ namespace DorvoZo
                 }
 
                 cPrgBarTotal.Step = MAX_SIZE;   //GetFileList + GetXMLFile + UnZip
-                m_ClsWebClient.HttpDownload(ClsString.ToEDesc(ClsEnum.ENUM_PATCH_FILE.ServerXmlFile), ClsConfig.m_sCurrDirPath + ClsString.ToEDesc(ClsEnum.ENUM_PATCH_FILE.ServerXmlFile));
+                if( !m_ClsWebClient.HttpDownload(ClsString.ToEDesc(ClsEnum.ENUM_PATCH_FILE.ServerXmlFile), ClsConfig.m_sCurrDirPath + ClsString.ToEDesc(ClsEnum.ENUM_PATCH_FILE.ServerXmlFile)))
+                    return false;
 
                 return true;
 
@@ -949,7 +950,7 @@ namespace DorvoZo
                     string strRootPath = ClsString.Nvl(m_DT_UpdateList.Rows[i]["ClientLoc"]).Replace('/', '\\');
 
                     string f1 = strSaveFilename.Substring( 0, strSaveFilename.LastIndexOf('.'));                    
-                    strExt     = ClsFile.GetEncFileData( strTempPath + strSaveFilename, 5);
+                    strExt     = ClsFile.GetEncFileData( strTempPath + strRootPath + strSaveFilename, 5);
                     strSaveFile = f1 + "." + strExt;
 
                     strTargetPath = strRootPath + strSaveFile;
@@ -1205,6 +1206,7 @@ namespace DorvoZo
                         // 서버에 파일이 존재하지 않는 경우 다음 파일 
                         if(i+1 == m_DT_UpdateList.Rows.Count)
                         {                            
+                            CDN_DownLoad_Complete();
                             break;
                         }
                         continue;
