@@ -109,7 +109,7 @@ namespace DorvoZo
             }
             else
             {
-                ClsFunc.ProcessStart(string.Format("{0}{1}", "C:\\BralaRel\\", ClsString.ToEDesc(ClsEnum.ENUM_DAEMON_FILE.Patch)), "", false, false);                
+                ClsFunc.ProcessStart(string.Format("{0}{1}", "C:\\BralaRel\\", ClsString.ToEDesc(ClsEnum.ENUM_DAEMON_FILE.Main)), "", false, false);                
             }       
         }
         #endregion
@@ -175,7 +175,7 @@ namespace DorvoZo
                         if (Directory.Exists(sSetupBasePath)) //경로 존재하는 설치본일경우
                         {
                             bSetupReturn = true;                            
-                            BeginLocalUpdate(sSetupBasePath);
+                            BeginLocalUpdate(sSetupBasePath.EndsWith("\\") || sSetupBasePath.EndsWith(Path.DirectorySeparatorChar.ToString()) ? sSetupBasePath : sSetupBasePath + "\\");
                         }
                     }                                        
                 }
