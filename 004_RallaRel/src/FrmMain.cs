@@ -543,6 +543,8 @@ namespace RallaRel
             {
                 ClsLog.Log(Log_LevelsT.ERROR, Log_RolesT.MAIN, ex.ToString());
                 Minimized = false;
+                StopTimer();
+                PrintSendMailResult(false);
             }
         }
 
