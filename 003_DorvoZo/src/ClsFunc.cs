@@ -415,9 +415,10 @@ namespace DorvoZo
 
                 while (char.IsDigit(str, endIdx))
                 {
-                    if (firstZeroSkipped && str[endIdx].Equals("0"))
+                    if (firstZeroSkipped && str[endIdx] == '0')
                     {
                         startIdx++;
+                        endIdx++;
                     }
                     else
                     {
