@@ -338,7 +338,10 @@ namespace BralaRel.Server
                                     {
                                         // 전문길이가 맞지 않으면. 오류 응답보내기.
                                         byte[] clearData = ClsString.GetEucKrB(ClsBizDConv.Make_ErrData(sdata, "R110", procCode, "요청전문"));
-                                        m_Sock.Send(clearData, clearData.Length, SocketFlags.None);
+                                        if (m_sslStream == null)
+                                            m_Sock.Send(clearData, clearData.Length, SocketFlags.None);
+                                        else
+                                            m_sslStream.Write(clearData, 0, clearData.Length);
                                         Client_Close();
                                     }
 
