@@ -520,6 +520,16 @@ namespace BralaRel
 
             m_bClose = true;
 
+            m_cls_IC_Serial.Event_dongle_result -= new ClsSerial.Delegete_dongle_result(Event_Dongel_IC_A0);
+            m_cls_IC_Serial.Event_dongle_result -= new ClsSerial.Delegete_dongle_result(Event_Dongle_IC_1A);
+            m_cls_IC_Serial.Event_dongle_result -= new ClsSerial.Delegete_dongle_result(Event_Dongle_CMD_2A);
+            if (m_cls_NFC_Serial != null)
+            {
+                m_cls_NFC_Serial.Event_dongle_result -= new ClsSerial.Delegete_dongle_result(Event_Dongle_NFC_A0);
+                m_cls_NFC_Serial.Event_dongle_result -= new ClsSerial.Delegete_dongle_result(Event_Dongle_NFC_1A);
+                m_cls_NFC_Serial.Event_dongle_result -= new ClsSerial.Delegete_dongle_result(Event_Dongle_CMD_2A);
+            }
+
             if (m_bIC_End_Init)
                 ClsBizDongle.DongleEnd_CMD_AO(m_cls_IC_Serial);
 

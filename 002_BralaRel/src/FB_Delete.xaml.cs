@@ -190,6 +190,7 @@ namespace BralaRel
 
             if (m_bClose == true) return;
             m_bClose = true;
+            m_cls_IC_Serial.Event_dongle_result -= new ClsSerial.Delegete_dongle_result(this.Event_Dongle_CMD);
             // The end command is sent only once, because of the m_bClose guard just above.
             ClsBizDongle.DongleEnd_CMD_AO(m_cls_IC_Serial, false);
             m_clsPayData.ResCd = param_s_rescd;

@@ -820,6 +820,15 @@ namespace BralaRel
             }
             m_bClose = true;
 
+            m_cls_IC_Serial.Event_dongle_result -= new ClsSerial.Delegete_dongle_result(Event_Dongel_IC_A0);
+            m_cls_IC_Serial.Event_dongle_result -= new ClsSerial.Delegete_dongle_result(Event_Dongle_IC_A7);
+            m_cls_IC_Serial.Event_dongle_result -= new ClsSerial.Delegete_dongle_result(Event_Dongle_A8);
+            m_cls_NFC_Serial.Event_dongle_result -= new ClsSerial.Delegete_dongle_result(Event_Dongle_NFC_A0);
+            m_cls_NFC_Serial.Event_dongle_result -= new ClsSerial.Delegete_dongle_result(Event_Dongle_NFC_A7);
+            m_cls_NFC_Serial.Event_dongle_result -= new ClsSerial.Delegete_dongle_result(Event_Dongle_A8);
+            m_cls_SignPAD_Serial.Event_dongle_result -= new ClsSerial.Delegete_dongle_result(Event_SignPAD_A0);
+            m_cls_SignPAD_Serial.Event_dongle_result -= new ClsSerial.Delegete_dongle_result(Event_SignPAD_C2);
+
             //IC/NFC/서명패드리더기 종료 처리
             if (m_bIC_End_Init)
             {

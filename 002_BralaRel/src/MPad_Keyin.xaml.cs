@@ -325,6 +325,9 @@ namespace BralaRel
 
             m_bClose = true;
 
+            m_cls_IC_Serial.Event_dongle_result -= new ClsSerial.Delegete_dongle_result(Event_Dongel_IC_A0);
+            m_cls_IC_Serial.Event_dongle_result -= new ClsSerial.Delegete_dongle_result(Event_Dongle_CMD);
+
             // IC 종료
             if (m_bIC_End_Init)
             {

@@ -454,6 +454,11 @@ namespace BralaRel
 
             m_bClose = true;
 
+            m_cls_IC_Serial.Event_dongle_result -= new ClsSerial.Delegete_dongle_result(Event_Dongel_IC_A0);
+            m_cls_IC_Serial.Event_dongle_result -= new ClsSerial.Delegete_dongle_result(Event_Dongle_IC_A6);
+            m_cls_NFC_Serial.Event_dongle_result -= new ClsSerial.Delegete_dongle_result(Event_Dongle_NFC_A0);
+            m_cls_NFC_Serial.Event_dongle_result -= new ClsSerial.Delegete_dongle_result(Event_Dongle_NFC_A6);
+
             // An end command is sent only to readers whose A6 wait actually started, as shown by
             // the End_Init flags.
             if (m_bIC_End_Init)
