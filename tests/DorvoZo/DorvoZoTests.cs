@@ -96,6 +96,17 @@ namespace Tests.DorvoZo
         }
 
         [Fact]
+        public void OnlineUpdate_LastFileMissingOnTheCdn_EndsTheDownload_RestoresAndStartsThePrograms()
+        {
+            // before, the download step waited for a completion that never came (Run times out)
+            string sStarted = Update("online", "1.0.0.8 H");
+
+            Assert.Equal("a old\n", File.ReadAllText(App("a.txt")));
+            Assert.Contains("BralaRel.exe", sStarted);
+            Assert.Contains("RallaRel.exe 29000 1000", sStarted);
+        }
+
+        [Fact]
         public void OfflineUpdate_CopiesFilesIntoEachSetupPath_ThenStartsTheMainProgramThere()
         {
             Update("offline", "");

@@ -55,6 +55,10 @@ def online(cdn, run, bin_dir, term_id='1000000001'):
     write(os.path.join(v, 'UpdateFileList.xml'), file_list('ab', 'CheckTermID', '1000000001'))
     write(os.path.join(v, 'a.kex'), enc(b'a 1.0.0.9\n', 'txt'))
     write(os.path.join(v, 'b.kex'), enc(b'b 1.0.0.9\n', 'txt', md5='AAAAAAAAAAAAAAAAAAAAAA=='))
+    # manual 1.0.0.8: the last file of the list, d, is not on the CDN
+    v = os.path.join(base, '1.0.0.8')
+    write(os.path.join(v, 'UpdateFileList.xml'), file_list('ad', 'CheckTermID', '1000000001'))
+    write(os.path.join(v, 'a.kex'), enc(b'a 1.0.0.8\n', 'txt'))
     for n in 'abc':
         write(os.path.join(a, n + '.txt'), '%s %s\n' % (n, 'same' if n == 'c' else 'old'))
     write(os.path.join(a, 'Config\\BralaRel.ini'), '[COMMON]\r\nServer_Conn=\r\nPos_Cd=\r\nGrayLog_Server=127.0.0.1\r\n'
