@@ -111,6 +111,31 @@ namespace BralaRel.Tests
             finally { ClsConfig.m_sPOS_LANG = sLang; }
         }
 
+        [Fact]
+        public void OldPosRequestWithHangulKeepsItsLastField()
+        {
+            string sHeader = " " + "    " + "0100" + "A11000" + "1234567890";
+            string[] asFields = Enumerable.Range(1, 23).Select(i => i == 1 ? "01" : i == 3 ? "1004" : i == 16 ? "홍길동" : i == 23 ? "1234567890" : "").ToArray();
+            string sData = sHeader.PadRight(ClsDefineConst.g_iPRO_HEADER) + '\x1e' + string.Join("\x1e", asFields) + '\x03';
+
+            ClsRecvJson clsRecv = new ClsRecvJson();
+            Assert.True(BizPos.ClsBizDConv.SplitSpec(clsRecv, sData + "Z", out _));
+            Assert.Equal("A11", clsRecv.PROC_CODE);
+            Assert.Equal("홍길동", clsRecv.USER_DATA);
+            Assert.Equal("1234567890", clsRecv.TRANS_NO);
+        }
+
+        [Fact]
+        public void WebSocketTextAfterAPingIsRead()
+        {
+            byte[] mask = { 1, 2, 3, 4 };
+            byte[] text = System.Text.Encoding.UTF8.GetBytes("{\"PROC_CODE\":\"A11\"}");
+            byte[] frames = new byte[] { 0x89, 0x82 }.Concat(mask).Concat(new byte[] { (byte)('h' ^ 1), (byte)('i' ^ 2) })
+                .Concat(new byte[] { 0x81, (byte)(0x80 | text.Length) }).Concat(mask).Concat(text.Select((b, i) => (byte)(b ^ mask[i % 4]))).ToArray();
+
+            Assert.Equal("{\"PROC_CODE\":\"A11\"}", Server.ClsClientWS.GetRecvData(frames, frames.Length));
+        }
+
         [Theory]
         [InlineData("1712345678901234567890\r\n", ClsEnum.ENUM_BARCODE_TYPE.SSGPAY)]
         [InlineData("281006123456789012345678", ClsEnum.ENUM_BARCODE_TYPE.KAKAOPAY)]
