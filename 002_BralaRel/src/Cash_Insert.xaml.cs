@@ -359,9 +359,9 @@ namespace BralaRel
             string strResCd = cls.GetRecvData("strResCd");
             string strSpecCode = cls.GetRecvData("strSpecCode");
 
-            // Only B3 results carry entered digits; other result codes from the pad are ignored
-            // here.
-            if (strSpecCode == "B3")
+            // Only a B3 reply that parsed whole ("00") carries entered digits; any other pad reply
+            // is ignored here, so the single encryption attempt is kept for valid digits.
+            if (strSpecCode == "B3" && strResCd == "00")
             {
                 KeyinEncrypt(cls.GetRecvData("strPinData"));
             }
