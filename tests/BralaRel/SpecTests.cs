@@ -136,6 +136,20 @@ namespace BralaRel.Tests
             Assert.Equal("{\"PROC_CODE\":\"A11\"}", Server.ClsClientWS.GetRecvData(frames, frames.Length));
         }
 
+        [Fact]
+        public void LateExitOfATimedOutSessionLeavesTheNextSessionAlone()
+        {
+            ClsPayConnData conn = new ClsPayConnData();
+            Assert.True(conn.EnterMain("FIRST"));
+            // the five-minute timeout releases the first session
+            typeof(ClsPayConnData).GetMethod("Timer_Elapsed", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(conn, new object[] { null, null });
+            Assert.True(conn.EnterMain("SECOND"));
+
+            Assert.False(conn.ExitMain("FIRST"));
+            Assert.True(conn.IsEnterMain());
+            Assert.Equal("SECOND", conn.GetMainConnID());
+        }
+
         [Theory]
         [InlineData("1712345678901234567890\r\n", ClsEnum.ENUM_BARCODE_TYPE.SSGPAY)]
         [InlineData("281006123456789012345678", ClsEnum.ENUM_BARCODE_TYPE.KAKAOPAY)]

@@ -23,6 +23,11 @@ namespace BralaRel.BizCat
         public ENUM_WORK_CD m_eWORK_CODE;
 
         /// <summary>
+        /// CONN_ID of the session this request entered; ExitMain releases only that session.
+        /// </summary>
+        private string m_sConnID = App.g_clsCatConnData.GetMainConnID();
+
+        /// <summary>
         /// Building this object runs the whole request. The constructor wires the shared serial
         /// object back to this instance and calls ServiceMain. Any exception is answered with
         /// "XX99" instead of leaving the client without a reply.
@@ -453,7 +458,7 @@ namespace BralaRel.BizCat
 				// on the same connection.
 				m_clsClientSocket = null;
 			}
-			App.g_clsCatConnData.ExitMain();
+			App.g_clsCatConnData.ExitMain(m_sConnID);
 		}
 	}
 }

@@ -39,6 +39,11 @@ namespace BralaRel.BizPos
         public ENUM_PROC_CD m_ePROC_CODE;
         public ENUM_WORK_CD m_eWORK_CODE;
 
+        /// <summary>
+        /// CONN_ID of the session this request entered; ExitMain releases only that session.
+        /// </summary>
+        private string m_sConnID = App.g_clsPosConnData.GetMainConnID();
+
         #endregion
 
         #region 1. 생성자, 소멸자
@@ -1367,7 +1372,7 @@ namespace BralaRel.BizPos
             App.g_clsPayData.Init();
             App.g_clsBizSignPadData.Init();
 
-            App.g_clsPosConnData.ExitMain();
+            App.g_clsPosConnData.ExitMain(m_sConnID);
         }
         #endregion
     }

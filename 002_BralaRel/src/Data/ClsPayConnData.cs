@@ -109,15 +109,22 @@ namespace BralaRel.Data
         /// <summary>
         /// 임계영역을 해제합니다.
         /// </summary>
+        /// <param name="param_s_id">CONN_ID of the session that ends; a session released by the
+        /// timeout and since entered by another caller is then left alone (false).</param>
         /// <returns></returns>
-        public bool ExitMain()
+        public bool ExitMain(string param_s_id = null)
         {
-            // The timer is stopped first so an Elapsed firing during teardown does not log a
-            // spurious timeout.
-            StopTimer();
             System.Threading.Monitor.Enter(this);
-            ClearMainConnID();
+            bool bOwner = param_s_id == null || param_s_id == m_strMainConnID;
+            if (bOwner)
+            {
+                // The timer is stopped first so an Elapsed firing during teardown does not log a
+                // spurious timeout.
+                StopTimer();
+                ClearMainConnID();
+            }
             System.Threading.Monitor.Exit(this);
+            if (!bOwner) return false;
             // The remaining cleanup runs outside the lock because it does not touch the session
             // flags.
             BralaRel.Common.ClsLog.SetTermID("");
@@ -182,9 +189,11 @@ namespace BralaRel.Data
         {
             // On timeout only the entry flag is cleared. The CONN_ID, payment data and backups
             // stay in place until the next EnterMain or ExitMain.
+            System.Threading.Monitor.Enter(this);
             StopTimer();
             BralaRel.Common.ClsLog.Log(Log_LevelsT.ERROR, Log_RolesT.MAIN, string.Format("총 결제 시간 초과 CONN_ID [{0}]]", m_strMainConnID));
             m_bEnterMain = false;
+            System.Threading.Monitor.Exit(this);
         }
 
         /// <summary>

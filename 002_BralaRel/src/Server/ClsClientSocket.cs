@@ -565,7 +565,7 @@ namespace BralaRel.Server
             if (sendcancel)
             {
                 ClientSendData(m_clsSendJson, p_cls_conn_data, true);
-                App.g_clsPosConnData.ExitMain();
+                App.g_clsPosConnData.ExitMain(m_clsRecvJson.CONN_ID);
             }
             else
             {
