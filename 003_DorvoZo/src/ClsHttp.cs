@@ -271,9 +271,9 @@ namespace DorvoZo
         }
 
         /// <summary>
-        /// 지정된 파일을 다운로드 받는다.
+        /// 지정된 파일을 다운로드 받는다. false: the download failed (the error is logged).
         /// </summary>
-        public void DownloadFile(string sFilePath, string sFileName, long lFileSize)
+        public bool DownloadFile(string sFilePath, string sFileName, long lFileSize)
         {
             request = null;
             response = null;
@@ -340,6 +340,7 @@ namespace DorvoZo
                 response.Close();
 
                 OnAfterDownloading(lFileSize, sFileName);
+                return true;
             }
             catch (Exception ex)
             {
@@ -349,6 +350,7 @@ namespace DorvoZo
                     fsLocal.Close();
                 }
             }
+            return false;
         }
     }
 }

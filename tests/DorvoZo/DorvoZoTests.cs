@@ -167,6 +167,16 @@ namespace Tests.DorvoZo
         }
 
         [Fact]
+        public void Download_OfAFileMissingOnTheCdn_ReportsFailure()
+        {
+            Prepare("online");
+            ClsHttp http = new ClsHttp { HttpsPath = "http://cdn.update-server.example/BralaRel/0.0.0.0/" };
+
+            Assert.True(http.DownloadFile(App("a.dl"), "a.kex", 0));
+            Assert.False(http.DownloadFile(App("z.dl"), "z.kex", 0));
+        }
+
+        [Fact]
         public void VersionCompare_IsNumeric_AndLocalMD5_IsTheHeadersBase64MD5()
         {
             Assert.True(ClsFunc.CompareTo("1.0.0.10", "1.0.0.9") > 0);
